@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.Json;
-using ElleFen;
+using FybCommon;
 using MelonLoader;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 using UnityEngine;
-using ZenroLix;
+using WoodKit;
 
 namespace CartelRising
 {
@@ -557,7 +557,7 @@ namespace CartelRising
                 // Only the first six flags get a button.
                 for (int k = 0; k < flags.Count && k < 6; k++)
                 {
-                    ZenroLix.Placement.Placed f = flags[k];
+                    WoodKit.Placement.Placed f = flags[k];
                     float hw = (w - 10f) / 3f;
                     // The post is stored as a key and matched to a flag within 4 units.
                     bool sel = Flags.Near(s.Post, 4f) == f;
@@ -1004,7 +1004,7 @@ namespace CartelRising
             if (FortifyApi.UiButton(new Rect(x + first + 10f, y, first, 38f), "Wages, poaching, collection now", true)) { Cartel.S.LastWageDay = -1; Cartel.S.LastPoachDay = -1; Cartel.S.LastCollectDay = -1; Flash("Daily events will run in a moment (only those whose time of day has passed)."); }
             y += 46f;
             // Placed in the third column of the row above.
-            if (FortifyApi.UiButton(new Rect(x + 2f * (first + 10f), y - 46f, first, 38f), "Give me Cartel Flags", true)) { ZenroLix.Placement.DevGive(); Flash("Flags in your pockets (dev)."); }
+            if (FortifyApi.UiButton(new Rect(x + 2f * (first + 10f), y - 46f, first, 38f), "Give me Cartel Flags", true)) { WoodKit.Placement.DevGive(); Flash("Flags in your pockets (dev)."); }
             if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Everyone: bodyguard", true)) { for (int i = 0; i < 8; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.Bodyguard; Crew.SendHome(i); } }
             if (FortifyApi.UiButton(new Rect(x + first + 10f, y, first, 38f), "Everyone: hit squad", true)) { for (int i = 0; i < 8; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.HitSquad; Crew.SendHome(i); } }
             y += 56f;

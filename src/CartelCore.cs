@@ -4,6 +4,8 @@ using MelonLoader;
 using UnityEngine;
 using WoodKit;
 
+[assembly: MelonInfo(typeof(CartelRising.CartelCore), "Cartel Rising", "1.0.0", "Fortify")]
+
 namespace CartelRising
 {
     /// <summary>Cartel Rising: your cartel, its colours, its crew, and the Benzies on the other side of town.</summary>

@@ -29,4 +29,11 @@ namespace CartelRising
     using Il2CppFishNet.Serializing;
     using Il2CppFishNet.Broadcast;
     using Il2CppFishNet.Connection;
+
+    /// <summary>What the whole mod shares.</summary>
+    internal static class Core
+    {
+        /// <summary>The key that works a flag: it opens the cartel book.</summary>
+        public const KeyCode ViewKey = KeyCode.E;
+    }
 }

@@ -32,7 +32,7 @@ namespace CartelRising
     using Il2CppFishNet.Serializing;
     using Il2CppFishNet.Broadcast;
     using Il2CppFishNet.Connection;
-    using ZenroLix;
+    using WoodKit;
     /// <summary>
     /// Drives the hired goons: stages each one by his job, picks threats for him to fight,
     /// and parks him out of sight when he is off duty.
@@ -140,7 +140,7 @@ namespace CartelRising
             {
                 GoonNpc n = Npcs[i]; if (!Alive(n)) continue;
                 if (Dressed[i] != Cartel.LookVersion)
-                { Dressed[i] = Cartel.LookVersion; n.Dress(Cartel.Primary, Cartel.Secondary, false, force: true); }
+                { Dressed[i] = Cartel.LookVersion; n.Dress(Cartel.Primary, Cartel.Secondary, false, apply: true); }
             }
         }
         private static void Tick(int i, GoonNpc n, Player me)
@@ -351,7 +351,7 @@ namespace CartelRising
         {
             GoonNpc n = Npcs[i]; if (!Alive(n)) return; NPC nat = n.Native; if (nat != null) Park(i, n, nat);
         }
-        public static void Injure(int i, int minutes, string what)
+        public static void Injure(int i, int minutes, string what = null)
         {
             GoonSave g = Save(i); if (g == null) return;
             // Max keeps a shorter injury from cutting an existing one short.

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PrivonorCommon;
+using FybCommon;
 using S1API.GameTime;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PrivonorCommon;
+using FybCommon;
 using HarmonyLib;
 using UnityEngine;
 

@@ -10,7 +10,7 @@ using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.NPCs;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
-using WoodKit.Placement;
+using Placed = WoodKit.Placement.Placed;
 using Random = UnityEngine.Random;
 
 namespace CartelRising;
@@ -150,9 +150,9 @@ internal static class War
     public static void Plan(int region, int hourOfDay)
     {
         // CanPlan is checked again here so callers can't plan past its rules.
-        if (!CanPlan(out string why)) { PrivonorCommon.FortifyApi.Notify(Cartel.Name, why); return; }
+        if (!CanPlan(out string why)) { FybCommon.FortifyApi.Notify(Cartel.Name, why); return; }
         List<(Vector3 Spot, string Name)> spots = Sites(region);
-        if (spots.Count == 0) { PrivonorCommon.FortifyApi.Notify(Cartel.Name, "Couldn't find a Benzies spot in " + Streets.RegionName(region) + "."); return; }
+        if (spots.Count == 0) { FybCommon.FortifyApi.Notify(Cartel.Name, "Couldn't find a Benzies spot in " + Streets.RegionName(region) + "."); return; }
         (Vector3 spot, string name) = spots[Random.Range(0, spots.Count)];
 
         int now = Clock.Now;
@@ -164,7 +164,7 @@ internal static class War
         Cartel.S.Plan = new HitPlan { Region = region, At = at, Site = [spot.x, spot.y, spot.z], SiteName = name };
         // A new plan gets its own warning.
         _warned = false;
-        PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"Hit planned: {Streets.RegionName(region)}, {name}, {Clock.When(at)}. {squad.Count} on the squad. Be there to join in.");
+        FybCommon.FortifyApi.Notify(Cartel.Name, $"Hit planned: {Streets.RegionName(region)}, {name}, {Clock.When(at)}. {squad.Count} on the squad. Be there to join in.");
         Cartel.Note($"Planned a hit on the Benzies in {Streets.RegionName(region)} ({name}) for {Clock.When(at)}.");
     }
 
@@ -182,7 +182,7 @@ internal static class War
 
     public static void Update()
     {
-        if (PrivonorCommon.FortifyApi.IsGuest || !Cartel.S.Founded) return;
+        if (FybCommon.FortifyApi.IsGuest || !Cartel.S.Founded) return;
         Player me = Player.Local;
         if (me == null) return;
 
@@ -199,7 +199,7 @@ internal static class War
             if (!_warned && now >= p.At - 60 && now < p.At)
             {
                 _warned = true;
-                PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {Streets.RegionName(p.Region)} goes down in an hour ({p.SiteName}). Be there if you want in.");
+                FybCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {Streets.RegionName(p.Region)} goes down in an hour ({p.SiteName}). Be there if you want in.");
             }
             if (now >= p.At) Go(me);
         }
@@ -227,13 +227,13 @@ internal static class War
         // Status is checked again at go time because it can change after planning.
         if (Streets.Status == Streets.Benzies.Defeated || Streets.Status == Streets.Benzies.Unknown)
         {
-            PrivonorCommon.FortifyApi.Notify(Cartel.Name, "The hit's off: there's nobody left to hit.");
+            FybCommon.FortifyApi.Notify(Cartel.Name, "The hit's off: there's nobody left to hit.");
             return;
         }
 
         if (squad.Count == 0)
         {
-            PrivonorCommon.FortifyApi.Notify(Cartel.Name, "The hit's off: nobody on the squad was fit to go.");
+            FybCommon.FortifyApi.Notify(Cartel.Name, "The hit's off: nobody on the squad was fit to go.");
             Cartel.Note("A hit fell through (no squad).");
             return;
         }
@@ -257,7 +257,7 @@ internal static class War
     private static void EndTruce()
     {
         try { S1API.Cartel.Cartel.Instance?.SetStatus(S1API.Cartel.CartelStatus.Hostile, true); } catch { }
-        PrivonorCommon.FortifyApi.Notify(Cartel.Name, "The truce with the Benzies is over. You started a war.");
+        FybCommon.FortifyApi.Notify(Cartel.Name, "The truce with the Benzies is over. You started a war.");
         Cartel.Note("Broke the truce with the Benzies.");
     }
 
@@ -310,7 +310,7 @@ internal static class War
             // A lost hit gives the Benzies 2 points in the region.
             Streets.ChangeInfluence(region, 0.02f);
             string hurtLine = hurt.Count > 0 ? " " + string.Join(", ", hurt) + " got hurt." : "";
-            PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {region_} went bad. The Benzies were ready for {boss}'s crew.{hurtLine}");
+            FybCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {region_} went bad. The Benzies were ready for {boss}'s crew.{hurtLine}");
             Cartel.Note($"Lost a hit in {region_} ({power} vs {theirs}).{hurtLine}");
         }
     }
@@ -349,7 +349,7 @@ internal static class War
         }
         string hurtLine = hurt.Count > 0 ? " " + string.Join(", ", hurt) + " took a hit." : "";
         string takeLine = take > 0 ? $" ${take:N0} taken off them (in the bank)." : "";
-        PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"{how}. The Benzies lose ground in {region_}.{takeLine}{hurtLine}");
+        FybCommon.FortifyApi.Notify(Cartel.Name, $"{how}. The Benzies lose ground in {region_}.{takeLine}{hurtLine}");
         Cartel.Note($"Won a hit in {region_}: Benzies influence down {Mathf.RoundToInt(drop * 100f)} points.{takeLine}{hurtLine}");
 
         // Your colours go up where it happened.
@@ -387,7 +387,7 @@ internal static class War
         {
             // no HQ to raid: lean on the customers where they hit instead
             int region = Cartel.S.RetaliateRegion;
-            PrivonorCommon.FortifyApi.Notify("The Benzies hit back", "They couldn't find your HQ, so they leaned on your customers in " + Streets.RegionName(region) + ".");
+            FybCommon.FortifyApi.Notify("The Benzies hit back", "They couldn't find your HQ, so they leaned on your customers in " + Streets.RegionName(region) + ".");
             Il2CppSystem.Collections.Generic.List<Customer> customers = Customer.UnlockedCustomers;
             try
             {
@@ -436,7 +436,7 @@ internal static class War
             Cartel.S.Defended++;
             Streets.ChangeInfluence(hqRegion, -0.02f);
             foreach (int k in defenders) { GoonSave save = Crew.Save(k); if (save != null) save.Xp++; }
-            PrivonorCommon.FortifyApi.Notify("The Benzies hit back", "They came for your HQ at " + Flags.Where(hq) + ". Your people ran them off.");
+            FybCommon.FortifyApi.Notify("The Benzies hit back", "They came for your HQ at " + Flags.Where(hq) + ". Your people ran them off.");
             Cartel.Note("Held the HQ against a Benzies attack.");
         }
         else
@@ -445,7 +445,7 @@ internal static class War
             Streets.ChangeInfluence(hqRegion, 0.03f);
             foreach (int k in defenders) Crew.Injure(k, Random.Range(8, 20) * 60);
 
-            PrivonorCommon.FortifyApi.Notify("The Benzies hit back",
+            FybCommon.FortifyApi.Notify("The Benzies hit back",
                 defenders.Count == 0
                     ? "They shot up your HQ at " + Flags.Where(hq) + " and nobody was there to stop them. Keep goons at the HQ."
                     : $"They overran your HQ at {Flags.Where(hq)}. {defenders.Count} of your people are hurt.");
@@ -462,7 +462,7 @@ internal static class War
             GoonSave save = Crew.Save(i);
             if (save == null || !Crew.Ready(i)) continue;
             Job job = (Job)save.Job;
-            if (job == Job.Hq || job == Job.Collector || job == Job.HitSquad) { result.Add(i); continue; }
+            if (job == Job.Headquarters || job == Job.Collector || job == Job.HitSquad) { result.Add(i); continue; }
             if (job == Job.Guard && ReferenceEquals(Flags.Near(save.Post, 4f) ?? hq, hq)) result.Add(i);
         }
         return result;
@@ -553,7 +553,7 @@ internal static class War
         string what = kind == FightKind.Hit
             ? $"The hit is on: {where}, {Streets.RegionName(region)}. Your squad is moving in."
             : $"The Benzies are hitting {where}. Defend it!";
-        PrivonorCommon.FortifyApi.Notify(Cartel.Name, what);
+        FybCommon.FortifyApi.Notify(Cartel.Name, what);
         CartelCore.Log.Msg($"Fight: {kind} at {where} ({Streets.RegionName(region)}), {f.Squad.Count} of ours against {f.Enemies.Count}.");
         return true;
     }
@@ -588,7 +588,7 @@ internal static class War
         }
         if (f.Squad.Count == 0) return false;
         _fight = f;
-        PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"Your patrol spotted the Benzies' dealer working {Streets.RegionName(region)}. They're going after him.");
+        FybCommon.FortifyApi.Notify(Cartel.Name, $"Your patrol spotted the Benzies' dealer working {Streets.RegionName(region)}. They're going after him.");
         return true;
     }
 
@@ -807,7 +807,7 @@ internal static class War
                 {
                     Streets.ChangeInfluence(f.Region, 0.02f);
                     foreach (int k in f.Squad) { GoonSave save = Crew.Save(k); if (save != null) save.Loyalty = Mathf.Max(0, save.Loyalty - 5); }
-                    PrivonorCommon.FortifyApi.Notify(Cartel.Name, timedOut ? "The Benzies held " + f.Where + ". Regroup and try again." : $"The hit in {region_} failed. Your squad is down.");
+                    FybCommon.FortifyApi.Notify(Cartel.Name, timedOut ? "The Benzies held " + f.Where + ". Regroup and try again." : $"The hit in {region_} failed. Your squad is down.");
                     Cartel.Note($"Lost a hit in {region_} (live).");
                 }
                 break;
@@ -818,14 +818,14 @@ internal static class War
                     Cartel.S.Defended++;
                     Streets.ChangeInfluence(f.Region, -0.03f);
                     foreach (int k in f.Squad) { GoonSave save = Crew.Save(k); if (save != null) save.Xp++; }
-                    PrivonorCommon.FortifyApi.Notify(Cartel.Name, "You held the HQ. The Benzies won't forget that.");
+                    FybCommon.FortifyApi.Notify(Cartel.Name, "You held the HQ. The Benzies won't forget that.");
                     Cartel.Note("Held the HQ against a Benzies attack (live).");
                 }
                 else
                 {
                     Cartel.S.Raided++;
                     Streets.ChangeInfluence(f.Region, 0.03f);
-                    PrivonorCommon.FortifyApi.Notify(Cartel.Name, "The Benzies overran your HQ.");
+                    FybCommon.FortifyApi.Notify(Cartel.Name, "The Benzies overran your HQ.");
                     Cartel.Note("The Benzies overran the HQ (live).");
                 }
                 break;
@@ -838,7 +838,7 @@ internal static class War
                     Streets.DealBroken(f.Region, dealer);
                     foreach (int k in f.Squad) { GoonSave save = Crew.Save(k); if (save != null) save.Xp++; }
                 }
-                else PrivonorCommon.FortifyApi.Notify(Cartel.Name, $"The Benzies' dealer in {region_} got away from your patrol.");
+                else FybCommon.FortifyApi.Notify(Cartel.Name, $"The Benzies' dealer in {region_} got away from your patrol.");
                 break;
         }
 

@@ -1,0 +1,193 @@
+// Stand-in for Unity's rendering assets and components (UnityEngine.CoreModule): meshes and textures hold their
+// data, materials their properties; nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+
+    public sealed class Mesh : Object
+    {
+        private Vector3[] _vertices = Array.Empty<Vector3>(), _normals = Array.Empty<Vector3>();
+        private Vector2[] _uv = Array.Empty<Vector2>();
+        private int[] _triangles = Array.Empty<int>();
+        private Color[] _colors = Array.Empty<Color>();
+        public Vector3 boundsMin, boundsMax;
+
+        public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
+        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
+        public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])value.Clone(); }
+        public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
+        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = (Color[])value.Clone(); }
+        public int vertexCount => _vertices.Length;
+
+        public void RecalculateNormals()
+        {
+            var n = new Vector3[_vertices.Length];
+            for (int i = 0; i + 2 < _triangles.Length; i += 3)
+            {
+                int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
+                var f = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
+                n[a] += f; n[b] += f; n[c] += f;
+            }
+            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+            _normals = n;
+        }
+
+        public void RecalculateBounds()
+        {
+            if (_vertices.Length == 0) { boundsMin = boundsMax = Vector3.zero; return; }
+            boundsMin = boundsMax = _vertices[0];
+            foreach (var v in _vertices)
+            {
+                boundsMin = new Vector3(Math.Min(boundsMin.x, v.x), Math.Min(boundsMin.y, v.y), Math.Min(boundsMin.z, v.z));
+                boundsMax = new Vector3(Math.Max(boundsMax.x, v.x), Math.Max(boundsMax.y, v.y), Math.Max(boundsMax.z, v.z));
+            }
+        }
+
+        protected internal override Object CloneObject()
+        {
+            var m = (Mesh)base.CloneObject();
+            m._vertices = (Vector3[])_vertices.Clone(); m._normals = (Vector3[])_normals.Clone();
+            m._uv = (Vector2[])_uv.Clone(); m._triangles = (int[])_triangles.Clone(); m._colors = (Color[])_colors.Clone();
+            return m;
+        }
+
+        /// <summary>A unit box for every primitive: what the stand-in needs is the shape's extent.</summary>
+        internal static Mesh Primitive(PrimitiveType type)
+        {
+            var m = new Mesh { name = type.ToString() };
+            float h = type == PrimitiveType.Cylinder || type == PrimitiveType.Capsule ? 1f : 0.5f;
+            float d = type == PrimitiveType.Quad ? 0f : 0.5f;
+            var v = new List<Vector3>();
+            foreach (var y in new[] { -h, h }) foreach (var z in new[] { -d, d }) foreach (var x in new[] { -0.5f, 0.5f }) v.Add(new Vector3(x, y, z));
+            m.vertices = v.ToArray();
+            m.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6 };
+            m.RecalculateBounds();
+            return m;
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) => new() { name = name };
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, Color> _colors = new();
+        private readonly Dictionary<string, float> _floats = new();
+        private readonly Dictionary<string, Texture> _textures = new();
+        private readonly HashSet<string> _keywords = new();
+        public Shader shader;
+
+        public Material(Shader shader) { this.shader = shader; _colors["_Color"] = Color.white; _textures["_MainTex"] = null; }
+        public Material(Material source) : this(source.shader) => CopyFrom(source);
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => _textures["_MainTex"]; set => _textures["_MainTex"] = value; }
+
+        public bool HasProperty(string n) => _colors.ContainsKey(n) || _floats.ContainsKey(n) || _textures.ContainsKey(n);
+        public void SetColor(string n, Color c) => _colors[n] = c;
+        public Color GetColor(string n) => _colors.TryGetValue(n, out var c) ? c : Color.black;
+        public void SetFloat(string n, float v) => _floats[n] = v;
+        public float GetFloat(string n) => _floats.TryGetValue(n, out var v) ? v : 0f;
+        public void SetTexture(string n, Texture t) => _textures[n] = t;
+        public Texture GetTexture(string n) => _textures.TryGetValue(n, out var t) ? t : null;
+        public void EnableKeyword(string k) => _keywords.Add(k);
+        public void DisableKeyword(string k) => _keywords.Remove(k);
+        public bool IsKeywordEnabled(string k) => _keywords.Contains(k);
+
+        private void CopyFrom(Material m)
+        {
+            foreach (var kv in m._colors) _colors[kv.Key] = kv.Value;
+            foreach (var kv in m._floats) _floats[kv.Key] = kv.Value;
+            foreach (var kv in m._textures) _textures[kv.Key] = kv.Value;
+            _keywords.UnionWith(m._keywords);
+        }
+
+        protected internal override Object CloneObject() => new Material(this) { name = name };
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public FilterMode filterMode;
+        public TextureWrapMode wrapMode;
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        private Color32[] _pixels;
+        private static Texture2D _white;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        {
+            this.width = width; this.height = height;
+            _pixels = new Color32[width * height];
+        }
+
+        /// <summary>A 4x4 plain white texture, shared as Unity's is.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (_white != null) return _white;
+                _white = new Texture2D(4, 4) { name = "UnityWhite" };
+                Array.Fill(_white._pixels, new Color32(255, 255, 255, 255));
+                return _white;
+            }
+        }
+
+        /// <summary>Rows from the bottom up, as Unity stores them.</summary>
+        public void SetPixels32(Color32[] px) { if (px.Length != _pixels.Length) throw new ArgumentException("Array size must match the texture."); _pixels = (Color32[])px.Clone(); }
+        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
+        public void SetPixels(Color[] px) { var p = new Color32[px.Length]; for (int i = 0; i < px.Length; i++) p[i] = px[i]; SetPixels32(p); }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
+        public Color GetPixel(int x, int y) => _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
+        public void Apply() { }
+
+        protected internal override Object CloneObject()
+        {
+            var t = (Texture2D)base.CloneObject();
+            t._pixels = (Color32[])_pixels.Clone();
+            return t;
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new() { texture = texture, rect = rect };
+    }
+
+    public class Renderer : Component
+    {
+        private Material[] _materials = new Material[1];
+        public bool enabled = true;
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public Material sharedMaterial { get => _materials.Length > 0 ? _materials[0] : null; set => _materials = new[] { value }; }
+        public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
+        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+    }
+
+    public sealed class MeshRenderer : Renderer { }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+}
