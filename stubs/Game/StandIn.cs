@@ -239,13 +239,14 @@ namespace StandIn
                 regions[r] = new MapRegionData { Region = (EMapRegion)r, Name = RegionNames[r], RegionDeliveryLocations = spots };
                 var ambush = new CartelAmbushLocation[2];
                 for (int k = 0; k < 2; k++) ambush[k] = Place<CartelAmbushLocation>($"{RegionNames[r]} ambush {k}", c + new Vector3(k == 0 ? 12f : -12f, 0, -10f));
-                // Walls near the first corner of the first four regions: somewhere for a tag to go.
+                // Walls behind the Benzies' corners in the first four regions: somewhere for a tag to go.
                 if (r < 4)
-                {
-                    var wall = new GameObject("Wall");
-                    wall.transform.position = ambush[0].transform.position + new Vector3(0, 2f, 7f);
-                    wall.AddComponent<BoxCollider>().size = new Vector3(12f, 4f, 0.4f);
-                }
+                    foreach (var a in ambush)
+                    {
+                        var wall = new GameObject("Wall");
+                        wall.transform.position = a.transform.position + new Vector3(0, 2f, 7f);
+                        wall.AddComponent<BoxCollider>().size = new Vector3(12f, 4f, 0.4f);
+                    }
                 var dealer = Person<CartelDealer>($"benzies_dealer_{r}", "Benzies", $"dealer {r}", spots[0].transform.position + new Vector3(3, 0, 0), r);
                 acts[r] = new CartelRegionActivities { Region = (EMapRegion)r, AmbushLocations = ambush, CartelDealer = dealer };
                 for (int k = 0; k < 2; k++)
@@ -378,7 +379,10 @@ namespace StandIn
             var xy = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.CultureInfo.InvariantCulture, out var cx) && float.TryParse(xy[1], System.Globalization.CultureInfo.InvariantCulture, out var cy)) return ClickAt(new Vector2(cx, cy), $"({cx:0}, {cy:0})");
             var drawn = GUI.LastFrame;
+            // A label drawn over a button (a row of the book) before the same words elsewhere.
+            bool onButton(GUIRecord t) => drawn.Any(b => b.Kind == Drawn.Button && b.Enabled && b.Rect.Contains(t.Rect.center));
             var hit = drawn.FirstOrDefault(d => d.Kind == Drawn.Button && Same(d.Text, text))
+                   ?? drawn.FirstOrDefault(d => d.Kind == Drawn.Text && Same(d.Text, text) && onButton(d))
                    ?? drawn.FirstOrDefault(d => d.Kind == Drawn.Text && Same(d.Text, text))
                    ?? drawn.FirstOrDefault(d => d.Kind is Drawn.Button or Drawn.Text && d.Text != null && d.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase));
             return hit == null ? $"Nothing on screen reads \"{text}\"." : ClickAt(hit.Rect.center, $"\"{hit.Text}\"");
@@ -494,6 +498,8 @@ namespace StandIn
             var a = Benzies.Activities.RegionalActivities?.FirstOrDefault(x => (int)x.Region == region);
             if (a == null) return "No such region.";
             a.CurrentActivity = on ? new CartelCustomerDeal { IsActive = true } : null;
+            // The dealer the Benzies put to work is on his feet.
+            if (on) a.CartelDealer.Health.Revive();
             return on ? $"The Benzies' dealer starts dealing in {RegionNames[region]}." : $"The Benzies' deal in {RegionNames[region]} is over.";
         }
 

@@ -8,6 +8,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Il2CppScheduleOne.Cartel;
 using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.NPCs;
@@ -148,7 +149,7 @@ internal static class Program
             sb.AppendLine($"  == {app.Title} ==");
             foreach (var t in screen.GetComponentsInChildren<UnityEngine.UI.Text>())
                 if (!string.IsNullOrWhiteSpace(t.text))
-                    sb.AppendLine((t.GetComponentInParent<UnityEngine.UI.Button>() != null ? "  [" + t.text + "]" : "  " + t.text.Replace("\n", "\n  ")));
+                    sb.AppendLine(t.GetComponentInParent<UnityEngine.UI.Button>() != null ? "  [" + t.text + "]" : "  " + Regex.Replace(t.text, "<[^>]+>", "").Replace("\n", "\n  "));
         }
         return sb.Length == 0 ? "(no apps)" : sb.ToString().TrimEnd();
     }
