@@ -70,6 +70,7 @@ public class JobTests
         G.Tap("Found your cartel");
         G.Wait(0.6f);
         Assert.True(Book.IsOpen);
+        Assert.Equal("The player can't move: a menu is open.", G.Goto(0f, 0f));
         G.Type("Los Lobos");
         G.Press(0.1f, KeyCode.Return);
         Close();
@@ -230,6 +231,8 @@ public class JobTests
         Assert.Contains(Screen(), t => t.Contains("[R] Make this the HQ"));
         G.Press(0.1f, KeyCode.R);
         Assert.Same(second, Flags.Hq);
+        var banner = (Texture2D)second.Go.transform.Find("Cloth").GetComponent<Renderer>().sharedMaterial.mainTexture;
+        Assert.Equal(Art.Banner(512, 320).GetPixels32(), banner.GetPixels32());
         var cloth = second.Go.transform.Find("Cloth").GetComponent<MeshFilter>().sharedMesh.vertices;
         G.Wait(0.5f);
         Assert.NotEqual(cloth, second.Go.transform.Find("Cloth").GetComponent<MeshFilter>().sharedMesh.vertices);

@@ -69,6 +69,7 @@ internal static class Play
     public static void OpenBook()
     {
         G.OpenPhone();
+        G.Wait(1.1f);
         G.Tap("Open the cartel book");
         G.Wait(0.6f);
     }

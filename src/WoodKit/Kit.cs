@@ -18,7 +18,7 @@ public static class Kit
 
     public static Func<float> PriceMultiplier = () => 1f;
     /// <summary>With test keys on, gives the kit's items; None turns it off.</summary>
-    public static KeyCode DevGiveKey = KeyCode.F8;
+    public static KeyCode DevGiveKey = KeyCode.None;
     public static KeyCode RotateKey = KeyCode.R;
     /// <summary>By item id: runs while the player looks at a placed one. True means it took the use.</summary>
     public static readonly Dictionary<string, UseHandler> Use = new();

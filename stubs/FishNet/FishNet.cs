@@ -1,6 +1,6 @@
 // Stand-in for FishNet (the game's networking): NetworkObject, InstanceFinder, and a session shared by two runs of
 // the game stand-in through a folder. The host appends each broadcast to the folder's log; a guest reads the log
-// from the start and hands every message to the handlers registered for its type.
+// from the start (the newest line of a kind wins) and hands every message to the handlers registered for its type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,14 +31,13 @@ namespace Il2CppFishNet
         public static ServerManager ServerManager { get; } = new();
         public static ClientManager ClientManager { get; } = new();
 
-        /// <summary>The game stand-in: host or join a session in a folder.</summary>
+        /// <summary>The game stand-in: host or join a session in a folder. A guest reads it from the start.</summary>
         public static void Start(string sessionFolder, bool guest)
         {
             SessionFolder = sessionFolder;
             IsServer = !guest;
-            if (sessionFolder == null) return;
-            Directory.CreateDirectory(sessionFolder);
-            if (!guest) File.WriteAllText(LogPath, "");
+            ClientManager.Rewind();
+            if (sessionFolder != null) Directory.CreateDirectory(sessionFolder);
         }
 
         internal static string LogPath => Path.Combine(SessionFolder, "broadcasts.jsonl");
@@ -82,12 +81,13 @@ namespace Il2CppFishNet.Managing.Client
             list.Add(json => handler(JsonSerializer.Deserialize<T>(json, Envelope.Options)));
         }
 
+        internal void Rewind() => _read = 0;
+
         internal void Poll()
         {
             var path = InstanceFinder.LogPath;
             if (!File.Exists(path)) return;
             using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            if (fs.Length < _read) _read = 0;            // the host started a new session
             fs.Seek(_read, SeekOrigin.Begin);
             using var reader = new StreamReader(fs);
             var rest = reader.ReadToEnd();

@@ -94,7 +94,6 @@ namespace S1API.Entities.Schedule
         public bool Enabled { get; private set; } = true;
         internal NPCSchedule(PrefabScheduleBuilder plan) { Plan = plan; }
         public void Disable() => Enabled = false;
-        public void Enable() => Enabled = true;
     }
 }
 

@@ -9,8 +9,7 @@ namespace UnityEngine
         None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Exclaim = 33, Ampersand = 38, Quote = 39,
         Minus = 45, Period = 46, Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        KeypadEnter = 271, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, RightShift = 303, LeftShift = 304,
-        RightControl = 305, LeftControl = 306, Mouse0 = 323, Mouse1, Mouse2,
+        KeypadEnter = 271, RightShift = 303, LeftShift = 304, Mouse0 = 323, Mouse1,
     }
 
     public static class Input
@@ -19,11 +18,8 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode k) => _held.Contains(k) && !_was.Contains(k);
         public static bool GetKey(KeyCode k) => _held.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => !_held.Contains(k) && _was.Contains(k);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
-        public static Vector3 mousePosition;
 
         /// <summary>The game stand-in: what is held down on the frame about to run.</summary>
         public static void NextFrame(IEnumerable<KeyCode> held)
@@ -37,17 +33,14 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale = 1f;
 
         /// <summary>The game stand-in: one frame of dt seconds begins.</summary>
         public static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt; unscaledTime += dt;
-            deltaTime = dt * timeScale; time += deltaTime;
+            unscaledTime += dt;
+            time += dt;
         }
     }
 
@@ -56,7 +49,7 @@ namespace UnityEngine
         public static int width = 1920, height = 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {

@@ -6,7 +6,7 @@ using Il2CppInterop.Runtime.InteropTypes;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideAndDontSave = 61, DontUnloadUnusedAsset = 32 }
+    [Flags] public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
 
     public class Object : Il2CppObjectBase
     {
@@ -29,7 +29,6 @@ namespace UnityEngine
         public override string ToString() => name;
 
         public static void Destroy(Object o) { if (Alive(o)) o.OnDestroy(); }
-        public static void DestroyImmediate(Object o) => Destroy(o);
         public static void DontDestroyOnLoad(Object o)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
@@ -84,7 +83,6 @@ namespace UnityEngine
 
         public Transform transform => Components.Count > 0 ? (Transform)Components[0] : null;
         public GameObject gameObject => this;
-        public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool on) => _active = on;
 
@@ -152,7 +150,7 @@ namespace UnityEngine
             go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             var box = go.AddComponent<BoxCollider>();
-            box.size = type == PrimitiveType.Quad || type == PrimitiveType.Plane ? new Vector3(1, 1, 0) : type == PrimitiveType.Cylinder || type == PrimitiveType.Capsule ? new Vector3(1, 2, 1) : Vector3.one;
+            box.size = type == PrimitiveType.Quad ? new Vector3(1, 1, 0) : type == PrimitiveType.Cylinder ? new Vector3(1, 2, 1) : Vector3.one;
             return go;
         }
 
@@ -214,8 +212,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => Children.Count;
-        public Transform GetChild(int i) => Children[i];
 
         public Vector3 position
         {
@@ -243,7 +239,6 @@ namespace UnityEngine
             var q = Quaternion.Inverse(localRotation) * (p - localPosition);
             return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public struct Ray
     {
@@ -39,7 +39,7 @@ namespace UnityEngine
         public float radius = 0.5f, height = 2f;
     }
 
-    public sealed class Rigidbody : Component { public bool isKinematic; }
+    public sealed class Rigidbody : Component { }
 
     public static class Physics
     {

@@ -5,9 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum PrimitiveType { Cylinder, Cube, Quad }
+    public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public sealed class Mesh : Object
@@ -15,15 +14,12 @@ namespace UnityEngine
         private Vector3[] _vertices = Array.Empty<Vector3>(), _normals = Array.Empty<Vector3>();
         private Vector2[] _uv = Array.Empty<Vector2>();
         private int[] _triangles = Array.Empty<int>();
-        private Color[] _colors = Array.Empty<Color>();
         public Vector3 boundsMin, boundsMax;
 
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])value.Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
-        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = (Color[])value.Clone(); }
-        public int vertexCount => _vertices.Length;
 
         public void RecalculateNormals()
         {
@@ -53,7 +49,7 @@ namespace UnityEngine
         {
             var m = (Mesh)base.CloneObject();
             m._vertices = (Vector3[])_vertices.Clone(); m._normals = (Vector3[])_normals.Clone();
-            m._uv = (Vector2[])_uv.Clone(); m._triangles = (int[])_triangles.Clone(); m._colors = (Color[])_colors.Clone();
+            m._uv = (Vector2[])_uv.Clone(); m._triangles = (int[])_triangles.Clone();
             return m;
         }
 
@@ -61,7 +57,7 @@ namespace UnityEngine
         internal static Mesh Primitive(PrimitiveType type)
         {
             var m = new Mesh { name = type.ToString() };
-            float h = type == PrimitiveType.Cylinder || type == PrimitiveType.Capsule ? 1f : 0.5f;
+            float h = type == PrimitiveType.Cylinder ? 1f : 0.5f;
             float d = type == PrimitiveType.Quad ? 0f : 0.5f;
             var v = new List<Vector3>();
             foreach (var y in new[] { -h, h }) foreach (var z in new[] { -d, d }) foreach (var x in new[] { -0.5f, 0.5f }) v.Add(new Vector3(x, y, z));
@@ -95,11 +91,7 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => _colors[n] = c;
         public Color GetColor(string n) => _colors.TryGetValue(n, out var c) ? c : Color.black;
         public void SetFloat(string n, float v) => _floats[n] = v;
-        public float GetFloat(string n) => _floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetTexture(string n, Texture t) => _textures[n] = t;
-        public Texture GetTexture(string n) => _textures.TryGetValue(n, out var t) ? t : null;
         public void EnableKeyword(string k) => _keywords.Add(k);
-        public void DisableKeyword(string k) => _keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => _keywords.Contains(k);
 
         private void CopyFrom(Material m)
@@ -117,7 +109,6 @@ namespace UnityEngine
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode;
         public TextureWrapMode wrapMode;
     }
 
@@ -148,8 +139,6 @@ namespace UnityEngine
         /// <summary>Rows from the bottom up, as Unity stores them.</summary>
         public void SetPixels32(Color32[] px) { if (px.Length != _pixels.Length) throw new ArgumentException("Array size must match the texture."); _pixels = (Color32[])px.Clone(); }
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
-        public void SetPixels(Color[] px) { var p = new Color32[px.Length]; for (int i = 0; i < px.Length; i++) p[i] = px[i]; SetPixels32(p); }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         public Color GetPixel(int x, int y) => _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         public void Apply() { }
 
@@ -189,5 +178,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

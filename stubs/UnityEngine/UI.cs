@@ -18,7 +18,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> _calls = new();
         public void AddListener(UnityAction a) => _calls.Add(a);
-        public void RemoveListener(UnityAction a) => _calls.Remove(a);
         public void Invoke() { foreach (var a in _calls.ToArray()) a(); }
     }
 }
@@ -43,11 +42,9 @@ namespace UnityEngine.UI
         public bool supportRichText;
     }
 
-    public sealed class Image : Graphic { public Sprite sprite; }
+    public sealed class Image : Graphic { }
 
-    public class Selectable : MonoBehaviour { public bool interactable = true; }
-
-    public sealed class Button : Selectable
+    public sealed class Button : MonoBehaviour
     {
         public sealed class ButtonClickedEvent : Events.UnityEvent { }
         public ButtonClickedEvent onClick = new();
