@@ -122,6 +122,8 @@ internal static class Program
     {
         var sb = new StringBuilder();
         var blank = new StringBuilder();
+        // A label that stands on several buttons (the editor's < and >) gets each one's middle, for click X Y.
+        var twice = GUI.LastFrame.Where(d => d.Kind == Drawn.Button).GroupBy(d => d.Text).Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet();
         foreach (var d in GUI.LastFrame)
         {
             // Buttons without a label (swatches, rows) are listed by their middle, a run of them on one line.
@@ -133,7 +135,7 @@ internal static class Program
                 case Drawn.Box: sb.AppendLine("  [box] " + d.Text.Replace("\n", " / ")); break;
                 case Drawn.Texture: sb.AppendLine($"  [picture {d.Texture.width}x{d.Texture.height} at {d.Rect}]"); break;
                 case Drawn.Button:
-                    sb.AppendLine($"  [{d.Text}]{(d.Selected ? " (selected)" : "")}{(d.Enabled ? "" : " (disabled)")}");
+                    sb.AppendLine($"  [{d.Text}]{(twice.Contains(d.Text) ? $"@{d.Rect.center.x:0},{d.Rect.center.y:0}" : "")}{(d.Selected ? " (selected)" : "")}{(d.Enabled ? "" : " (disabled)")}");
                     break;
             }
         }
