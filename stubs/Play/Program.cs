@@ -84,8 +84,10 @@ internal static class Program
             case "look": return g.Look(new Vector3(F(p[1]), F(p[2]), F(p[3])));
             case "buy":
             {
-                int n = p.Length > 2 && int.TryParse(p[^1], out var k) ? k : 1;
-                return g.Buy(n > 1 || p.Length > 2 && int.TryParse(p[^1], out _) ? string.Join(' ', p[1..^1]) : rest, n);
+                // A number at the end is how many; the rest is the item's name.
+                int n = 0;
+                bool counted = p.Length > 2 && int.TryParse(p[^1], out n);
+                return g.Buy(counted ? string.Join(' ', p[1..^1]) : rest, counted ? n : 1);
             }
             case "equip": return g.Equip(rest);
             case "money": return g.Money();
