@@ -20,7 +20,7 @@ public class JobTests
     private static Il2CppScheduleOne.NPCs.NPC Goon(int slot) => Crew.Npcs[slot].Native;
 
     [Fact]
-    public void Start_PutsTheFlagInTheHardwareStoresAndHooksTheSave()
+    public void Start_PutsTheFlagInTheHardwareStoresAndGivesNoticesTheHandgunIcon()
     {
         Fresh();
         Assert.True(CartelCore.Ok);

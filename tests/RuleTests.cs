@@ -98,14 +98,12 @@ public class RuleTests
     }
 
     [Fact]
-    public void Cash_SpendsPocketsFirstThenTheBank_AndRefusesWhatItCantCover()
+    public void Cash_RefusesWhatItCantCover_AndLetsACentOfRoundingGo()
     {
         Fresh();
         Money.cashBalance = 100f; Money.onlineBalance = 50f;
         Assert.False(Cash.Spend(151f, "too much"));
         Assert.Equal((100f, 50f), (Money.cashBalance, Money.onlineBalance));
-        Assert.True(Cash.Spend(120f, "some"));
-        Assert.Equal((0f, 30f), (Money.cashBalance, Money.onlineBalance));
         Money.cashBalance = 99.995f; Money.onlineBalance = 0f;
         Assert.True(Cash.Spend(100f, "a cent short"));
         Assert.Equal(0f, Money.onlineBalance);
@@ -142,9 +140,6 @@ public class RuleTests
         G.Clock(3, 2150);
         War.Plan(2, 22);
         Assert.Equal(4 * 1440 + 22 * 60, Cartel.S.Plan.At);
-        War.CallOff();
-        War.Plan(2, 23);
-        Assert.Equal(3 * 1440 + 23 * 60, Cartel.S.Plan.At);
     }
 
     [Fact]

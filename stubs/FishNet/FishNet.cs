@@ -27,7 +27,6 @@ namespace Il2CppFishNet
         public static string SessionFolder { get; private set; }
         public static bool IsServer { get; private set; } = true;
         public static bool IsClient => true;
-        public static bool IsHost => IsServer && IsClient;
         public static ServerManager ServerManager { get; } = new();
         public static ClientManager ClientManager { get; } = new();
 

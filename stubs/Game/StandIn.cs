@@ -166,7 +166,6 @@ namespace StandIn
             SaveManager.Instance.onSaveStart.Invoke();
             Directory.CreateDirectory(SaveFolder);
             File.WriteAllText(SaveManager.GameFile(SaveFolder), JsonSerializer.Serialize(State()));
-            SaveManager.Instance.onSaveComplete.Invoke();
             return "Saved to " + SaveFolder + ".";
         }
 
@@ -281,7 +280,7 @@ namespace StandIn
             foreach (var (name, at) in new[] { ("Motel Room", new Vector3(30, 0, -20)), ("Bungalow", new Vector3(-140, 0, -190)) })
             {
                 var p = Place<Il2CppScheduleOne.Property.Property>(name, at);
-                p.PropertyName = name; p.IsOwned = true;
+                p.PropertyName = name;
                 Il2CppScheduleOne.Property.Property.Properties.Add(p);
             }
 

@@ -50,7 +50,6 @@ namespace Il2CppScheduleOne
         private static readonly Dictionary<string, ItemDefinition> Items = new();
         public static void AddToRegistry(ItemDefinition def) => Items[def.ID] = def;
         public static ItemDefinition GetItem(string id) => id != null && Items.TryGetValue(id, out var d) ? d : null;
-        public static IEnumerable<ItemDefinition> All => Items.Values;
     }
 }
 
@@ -115,7 +114,6 @@ namespace Il2CppScheduleOne.Property
     {
         public static readonly List<Property> Properties = new();
         public string PropertyName;
-        public bool IsOwned;
     }
 }
 
@@ -177,13 +175,8 @@ namespace Il2CppScheduleOne.Money
     public sealed class MoneyManager : NetworkSingleton<MoneyManager>
     {
         public float cashBalance, onlineBalance;
-        public readonly List<string> Transactions = new();
         public void ChangeCashBalance(float change) => cashBalance = Mathf.Max(0f, cashBalance + change);
-        public void CreateOnlineTransaction(string name, float unitAmount, float quantity, string note)
-        {
-            onlineBalance += unitAmount * quantity;
-            Transactions.Add($"{name}: {unitAmount * quantity:0.00} ({note})");
-        }
+        public void CreateOnlineTransaction(string name, float unitAmount, float quantity, string note) => onlineBalance += unitAmount * quantity;
     }
 }
 
@@ -254,7 +247,7 @@ namespace Il2CppScheduleOne.Persistence
 
     public sealed class SaveManager : Singleton<SaveManager>
     {
-        public readonly UnityEvent onSaveStart = new(), onSaveComplete = new();
+        public readonly UnityEvent onSaveStart = new();
         /// <summary>Where the game keeps its own state in a save folder.</summary>
         public static string GameFile(string folder) => Path.Combine(folder, "Game.json");
     }

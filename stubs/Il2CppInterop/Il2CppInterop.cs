@@ -39,7 +39,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
 
     public sealed class Il2CppReferenceArray<T> : Il2CppArrayBase<T> where T : class
     {
-        public Il2CppReferenceArray(long size) : base(new T[size]) { }
         public Il2CppReferenceArray(T[] items) : base(items) { }
         public static implicit operator Il2CppReferenceArray<T>(T[] a) => a == null ? null : new(a);
     }

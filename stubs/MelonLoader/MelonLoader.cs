@@ -14,10 +14,8 @@ namespace MelonLoader
     {
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
         public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink = null)
-        { SystemType = type; Name = name; Version = version; Author = author; }
+        { SystemType = type; Name = name; }
     }
 
     public sealed class MelonAssembly
@@ -81,8 +79,6 @@ namespace MelonLoader
     {
         public T Value { get; set; }
         public T DefaultValue { get; internal set; }
-        public string DisplayName { get; internal set; }
-        public string Description { get; internal set; }
         internal override string Text => Value is bool b ? (b ? "true" : "false") : Convert.ToString(Value, CultureInfo.InvariantCulture);
         internal override void Parse(string text)
         {
@@ -94,14 +90,13 @@ namespace MelonLoader
     public sealed class MelonPreferences_Category
     {
         public string Identifier { get; }
-        public string DisplayName { get; }
         internal readonly List<MelonPreferences_Entry> Entries = new();
-        internal MelonPreferences_Category(string id, string name) { Identifier = id; DisplayName = name; }
+        internal MelonPreferences_Category(string id) { Identifier = id; }
 
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T defaultValue, string displayName = null, string description = null)
         {
             foreach (var e in Entries) if (e.Identifier == identifier && e is MelonPreferences_Entry<T> same) return same;
-            var entry = new MelonPreferences_Entry<T> { Identifier = identifier, Value = defaultValue, DefaultValue = defaultValue, DisplayName = displayName, Description = description };
+            var entry = new MelonPreferences_Entry<T> { Identifier = identifier, Value = defaultValue, DefaultValue = defaultValue };
             if (MelonPreferences.Stored.TryGetValue(Identifier + "." + identifier, out var text)) entry.Parse(text);
             Entries.Add(entry);
             return entry;
@@ -150,7 +145,7 @@ namespace MelonLoader
         {
             var c = GetCategory(identifier);
             if (c != null) return c;
-            c = new MelonPreferences_Category(identifier, displayName ?? identifier);
+            c = new MelonPreferences_Category(identifier);
             Categories.Add(c);
             return c;
         }

@@ -176,7 +176,7 @@ internal static class Program
 
     private static string Hex(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}"; }
 
-    /// <summary>What the host has published in the session (the newest line of each kind).</summary>
+    /// <summary>The last line the host has published in the session.</summary>
     private static string Share()
     {
         var dir = Il2CppFishNet.InstanceFinder.SessionFolder;

@@ -21,7 +21,7 @@ namespace S1API.Entities.Interfaces
 
 namespace S1API.Entities
 {
-    public abstract class NPC : Interfaces.IEntity
+    public abstract class NPC
     {
         /// <summary>Every mod NPC spawned for the loaded save.</summary>
         public static readonly List<NPC> All = new();
@@ -29,10 +29,7 @@ namespace S1API.Entities
 
         public GameObject gameObject => _native == null ? null : _native.gameObject;
         public Transform Transform => gameObject?.transform;
-        public Vector3 Position { get => Transform.position; set => Transform.position = value; }
-        public float Scale { get => Transform.localScale.x; set => Transform.localScale = Vector3.one * value; }
         public virtual bool IsPhysical => false;
-        public string ID => _native.ID;
         public string FirstName { get => _native.FirstName; set => _native.FirstName = value; }
         public string LastName { get => _native.LastName; set => _native.LastName = value; }
         public NPCMovement Movement => _native.Movement;
@@ -59,7 +56,7 @@ namespace S1API.Entities
                 npc._native = Il2CppScheduleOne.NPCs.NPC.Create<Il2CppScheduleOne.NPCs.NPC>(b.Id, b.First, b.Last, b.Spawn);
                 npc._native.Avatar.ApplySettings(b.Defaults);
                 npc.Appearance = new NPCAppearance(npc._native, b.Defaults.Clone());
-                npc.Schedule = new NPCSchedule(b.Plan);
+                npc.Schedule = new NPCSchedule();
                 All.Add(npc);
                 npc.OnCreated();
             }
@@ -71,12 +68,11 @@ namespace S1API.Entities
         internal string Id, First, Last;
         internal Vector3 Spawn;
         internal readonly AvatarSettings Defaults = new();
-        internal readonly PrefabScheduleBuilder Plan = new();
 
         public NPCPrefabBuilder WithIdentity(string id, string firstName, string lastName) { Id = id; First = firstName; Last = lastName; return this; }
         public NPCPrefabBuilder WithSpawnPosition(Vector3 at) { Spawn = at; return this; }
         public NPCPrefabBuilder WithAppearanceDefaults(Action<AvatarSettings> configure) { configure(Defaults); return this; }
-        public NPCPrefabBuilder WithSchedule(Action<PrefabScheduleBuilder> configure) { configure(Plan); return this; }
+        public NPCPrefabBuilder WithSchedule(Action<PrefabScheduleBuilder> configure) { configure(new PrefabScheduleBuilder()); return this; }
     }
 }
 
@@ -84,16 +80,13 @@ namespace S1API.Entities.Schedule
 {
     public sealed class PrefabScheduleBuilder
     {
-        public readonly List<(Vector3 To, int Time, bool Face)> Walks = new();
-        public PrefabScheduleBuilder WalkTo(Vector3 to, int startTime, bool faceDestinationDirection = true) { Walks.Add((to, startTime, faceDestinationDirection)); return this; }
+        public PrefabScheduleBuilder WalkTo(Vector3 to, int startTime, bool faceDestinationDirection = true) => this;
     }
 
     public sealed class NPCSchedule
     {
-        public PrefabScheduleBuilder Plan { get; }
-        public bool Enabled { get; private set; } = true;
-        internal NPCSchedule(PrefabScheduleBuilder plan) { Plan = plan; }
-        public void Disable() => Enabled = false;
+        internal NPCSchedule() { }
+        public void Disable() { }
     }
 }
 

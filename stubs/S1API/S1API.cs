@@ -43,7 +43,6 @@ namespace S1API.Cartel
         private readonly Il2CppScheduleOne.Cartel.Cartel _game;
         private Cartel(Il2CppScheduleOne.Cartel.Cartel game) { _game = game; }
         public static Cartel Instance => NetworkSingleton<Il2CppScheduleOne.Cartel.Cartel>.Instance is { } c ? new Cartel(c) : null;
-        public CartelStatus Status => (CartelStatus)(int)_game.Status;
         public void SetStatus(CartelStatus status, bool resetTimer) => _game.SetStatus((Il2CppScheduleOne.Cartel.ECartelStatus)(int)status, resetTimer);
     }
 }
@@ -106,8 +105,6 @@ namespace S1API.PhoneApp
         protected abstract string IconFileName { get; }
         protected virtual Sprite IconSprite => null;
         public string Title => AppTitle;
-        public string Label => IconLabel;
-        public Sprite Icon { get; private set; }
 
         protected virtual void OnCreated() { }
         protected abstract void OnCreatedUI(GameObject container);
@@ -122,7 +119,7 @@ namespace S1API.PhoneApp
                 var screen = new GameObject(app.AppName);
                 screen.AddComponent<RectTransform>();
                 screen.transform.SetParent(phone, false);
-                app.Icon = app.IconSprite;
+                _ = app.IconSprite;
                 app.OnCreated();
                 app.OnCreatedUI(screen);
                 Built.Add((app, screen));

@@ -27,8 +27,7 @@ namespace FortifyTurfWars
     {
         public static List<Block> Blocks = new();
         public static TurfSave State = new() { CrewName = "The Crew", CrewColour = 4 };
-        public static int Refreshes;
-        /// <summary>Repaints the crew's flags in its colour.</summary>
-        public static void RefreshYourFlags() => Refreshes++;
+        /// <summary>Repaints the crew's flags in its colour; the stand-in has no flags of its own to repaint.</summary>
+        public static void RefreshYourFlags() { }
     }
 }

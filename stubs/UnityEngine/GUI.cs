@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter }
     public enum FontStyle { Normal, Bold }
 
-    public sealed class GUIStyleState { public Color textColor = Color.white; public Texture2D background; }
+    public sealed class GUIStyleState { public Color textColor = Color.white; }
 
     public sealed class GUIStyle
     {
@@ -17,12 +17,6 @@ namespace UnityEngine
         public FontStyle fontStyle;
         public bool wordWrap, richText = true;
         public GUIStyleState normal = new();
-        public GUIStyle() { }
-        public GUIStyle(GUIStyle other)
-        {
-            fontSize = other.fontSize; alignment = other.alignment; fontStyle = other.fontStyle;
-            wordWrap = other.wordWrap; richText = other.richText; normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-        }
     }
 
     public enum Drawn { Fill, Texture, Text, Button, Box }
@@ -35,8 +29,7 @@ namespace UnityEngine
         public string Text;
         public Color Color;
         public Texture Texture;
-        public bool Enabled, Selected, Bold;
-        public int Size;
+        public bool Enabled, Selected;
         public override string ToString() => $"{Kind} {Rect} \"{Text}\"";
     }
 
@@ -52,9 +45,9 @@ namespace UnityEngine
         public static void BeginFrame() { _frame = new List<GUIRecord>(); color = Color.white; enabled = true; }
         public static void EndFrame() => LastFrame = _frame;
 
-        private static GUIRecord Add(Drawn kind, Rect r, string text, Color c, GUIStyle style = null)
+        private static GUIRecord Add(Drawn kind, Rect r, string text, Color c)
         {
-            var rec = new GUIRecord { Kind = kind, Rect = r, Text = text, Color = c, Enabled = enabled, Size = style?.fontSize ?? 13, Bold = style != null && style.fontStyle == FontStyle.Bold };
+            var rec = new GUIRecord { Kind = kind, Rect = r, Text = text, Color = c, Enabled = enabled };
             _frame.Add(rec);
             return rec;
         }
@@ -72,12 +65,11 @@ namespace UnityEngine
             else Add(Drawn.Texture, r, null, color).Texture = t;
         }
 
-        public static void Label(Rect r, string text, GUIStyle style) => Add(Drawn.Text, r, text, color * style.normal.textColor, style);
+        public static void Label(Rect r, string text, GUIStyle style) => Add(Drawn.Text, r, text, color * style.normal.textColor);
         public static void Box(Rect r, string text) => Add(Drawn.Box, r, text, color);
-        public static bool Button(Rect r, string text, GUIStyle style) { Add(Drawn.Button, r, text, color, style); return Clicked(r); }
         public static bool Toggle(Rect r, bool value, string text, GUIStyle style)
         {
-            Add(Drawn.Button, r, text, color, style).Selected = value;
+            Add(Drawn.Button, r, text, color).Selected = value;
             return Clicked(r) ? !value : value;
         }
     }

@@ -52,14 +52,6 @@ namespace UnityEngine
             c.name = original.name + "(Clone)";
             return c;
         }
-
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
-        {
-            var c = Instantiate(original);
-            c.transform.position = position;
-            c.transform.rotation = rotation;
-            return c;
-        }
     }
 
     public sealed class GameObject : Object
@@ -70,7 +62,6 @@ namespace UnityEngine
         internal bool KeepOnLoad;
         private bool _active = true;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name)
@@ -165,7 +156,7 @@ namespace UnityEngine
 
         protected internal override Object CloneObject()
         {
-            var go = new GameObject(name) { _active = _active, layer = layer, tag = tag };
+            var go = new GameObject(name) { _active = _active, layer = layer };
             var t = go.transform;
             t.localPosition = transform.localPosition;
             t.localRotation = transform.localRotation;
@@ -223,7 +214,6 @@ namespace UnityEngine
             get => _parent == null ? localRotation : _parent.rotation * localRotation;
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
-        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;

@@ -33,11 +33,7 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
     }
 
-    public sealed class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-    }
+    public sealed class CapsuleCollider : Collider { }
 
     public sealed class Rigidbody : Component { }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
         private Vector3[] _vertices = Array.Empty<Vector3>(), _normals = Array.Empty<Vector3>();
         private Vector2[] _uv = Array.Empty<Vector2>();
         private int[] _triangles = Array.Empty<int>();
-        public Vector3 boundsMin, boundsMax;
 
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])value.Clone(); }
@@ -34,16 +33,8 @@ namespace UnityEngine
             _normals = n;
         }
 
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0) { boundsMin = boundsMax = Vector3.zero; return; }
-            boundsMin = boundsMax = _vertices[0];
-            foreach (var v in _vertices)
-            {
-                boundsMin = new Vector3(Math.Min(boundsMin.x, v.x), Math.Min(boundsMin.y, v.y), Math.Min(boundsMin.z, v.z));
-                boundsMax = new Vector3(Math.Max(boundsMax.x, v.x), Math.Max(boundsMax.y, v.y), Math.Max(boundsMax.z, v.z));
-            }
-        }
+        /// <summary>Nothing here reads bounds, so there is nothing to recalculate.</summary>
+        public void RecalculateBounds() { }
 
         protected internal override Object CloneObject()
         {
@@ -53,19 +44,8 @@ namespace UnityEngine
             return m;
         }
 
-        /// <summary>A unit box for every primitive: what the stand-in needs is the shape's extent.</summary>
-        internal static Mesh Primitive(PrimitiveType type)
-        {
-            var m = new Mesh { name = type.ToString() };
-            float h = type == PrimitiveType.Cylinder ? 1f : 0.5f;
-            float d = type == PrimitiveType.Quad ? 0f : 0.5f;
-            var v = new List<Vector3>();
-            foreach (var y in new[] { -h, h }) foreach (var z in new[] { -d, d }) foreach (var x in new[] { -0.5f, 0.5f }) v.Add(new Vector3(x, y, z));
-            m.vertices = v.ToArray();
-            m.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6 };
-            m.RecalculateBounds();
-            return m;
-        }
+        /// <summary>A primitive's mesh only names its shape: nothing here reads its vertices.</summary>
+        internal static Mesh Primitive(PrimitiveType type) => new() { name = type.ToString() };
     }
 
     public sealed class Shader : Object
@@ -152,9 +132,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new() { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new();
     }
 
     public class Renderer : Component
@@ -164,7 +142,6 @@ namespace UnityEngine
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public Material sharedMaterial { get => _materials.Length > 0 ? _materials[0] : null; set => _materials = new[] { value }; }
         public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     }
 
     public sealed class MeshRenderer : Renderer { }
@@ -172,7 +149,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 }
 
