@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Money;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Shop;
@@ -16,7 +15,6 @@ namespace CartelRising.Tests;
 /// <summary>One test a job, each through the mod as the game stand-in runs it.</summary>
 public class JobTests
 {
-    private static MoneyManager Money => MoneyManager.Instance;
     private static Il2CppScheduleOne.NPCs.NPC Goon(int slot) => Crew.Npcs[slot].Native;
 
     [Fact]

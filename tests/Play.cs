@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Il2CppScheduleOne.Money;
 using Il2CppScheduleOne.UI;
 using S1API.PhoneApp;
 using StandIn;
@@ -17,6 +18,7 @@ internal static class Play
 {
     public static readonly List<string> Log = new();
     public static readonly Game G;
+    public static MoneyManager Money => MoneyManager.Instance;
     private static int _seen;
 
     static Play()

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Il2CppFishNet;
 using Il2CppScheduleOne.Cartel;
-using Il2CppScheduleOne.Money;
 using UnityEngine;
 using Xunit;
 using static CartelRising.Tests.Play;
@@ -12,8 +11,6 @@ namespace CartelRising.Tests;
 /// <summary>The rules the jobs rest on.</summary>
 public class RuleTests
 {
-    private static MoneyManager Money => MoneyManager.Instance;
-
     [Fact]
     public void Clock_ReadsTheGameTimeAndWritesTimesAndSpans()
     {
