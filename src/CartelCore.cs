@@ -146,7 +146,10 @@ namespace CartelRising
                 }
                 Host.DrawHint();
             }
-            catch { }
+            catch (Exception e)
+            {
+                if (Time.unscaledTime - _warnedAt > 30f) { _warnedAt = Time.unscaledTime; Log.Warning("Cartel: " + e.Message); }
+            }
         }
 
         private static float _warnedAt = -100f;

@@ -35,9 +35,10 @@ namespace CartelRising
             if (Total + 0.01f < amount) return false;
             // Pockets pay as much as they hold; only the rest goes to the bank.
             var fromPockets = Mathf.Min(OnHand, amount);
+            var paid = 0f;
             try
             {
-                if (fromPockets > 0f) Money.ChangeCashBalance(-fromPockets);
+                if (fromPockets > 0f) { Money.ChangeCashBalance(-fromPockets); paid = fromPockets; }
                 var online = amount - fromPockets;
                 // A remainder under a cent is not charged to the bank.
                 if (online > 0.01f) Money.CreateOnlineTransaction(what, -online, 1f, "Cartel Rising");
@@ -46,6 +47,8 @@ namespace CartelRising
             catch (Exception e)
             {
                 CartelCore.Log.Warning("Couldn't pay for " + what + ": " + e.Message);
+                // What the pockets already paid goes back.
+                if (paid > 0f) Money.ChangeCashBalance(paid);
                 return false;
             }
         }

@@ -274,7 +274,7 @@ namespace CartelRising
                 if (d2 > 120f * 120f && !Seen(p, p0)) n.Movement.Warp(spot);
                 else n.Movement.SetDestination(spot);
             }
-            else if (!fighting && d2 <= 1.2f * 1.2f && Time.frameCount % 7 == i)
+            else if (!fighting && d2 <= 1.2f * 1.2f && Time.frameCount % 8 == i)
             {
                 // Faces a point 6 m ahead of the HQ flag, or the player when there is no HQ.
                 Face(n, Flags.Hq != null ? Flags.Hq.Go.transform.position + Flags.Hq.Go.transform.forward * 6f : p0);

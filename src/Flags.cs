@@ -320,8 +320,16 @@ internal static class Flags
 
     // Only flags within 55 m of the player flap.
     private static int _paintedLook = -1;
+    private static int _wiredVersion = -1;
     public static void Update()
     {
+        // A flag picked up or cleared away has its mesh copy destroyed and its entry dropped.
+        if (_wiredVersion != Placement.Version)
+        {
+            _wiredVersion = Placement.Version;
+            foreach (var ptr in Lives.Keys.Where(k => !All.Exists(p => (p.Go as Il2CppObjectBase).Pointer == k)).ToList())
+            { UnityEngine.Object.Destroy(Lives[ptr].Mesh); Lives.Remove(ptr); }
+        }
         // Repaint every flag when the colours or the insignia change: they all hang on one material.
         if (Cartel.LookVersion != _paintedLook)
         {
@@ -368,9 +376,9 @@ internal static class Flags
     }
 
     /// <summary>
-    /// Mesh copies are dropped from the table, not destroyed. The next Update repaints every flag.
+    /// Mesh copies are destroyed and dropped from the table. The next Update repaints every flag.
     /// </summary>
-    public static void Reset() { Lives.Clear(); _paintedLook = -1; }
+    public static void Reset() { foreach (var l in Lives.Values) UnityEngine.Object.Destroy(l.Mesh); Lives.Clear(); _paintedLook = -1; }
 
     /// <summary>Using a flag opens the cartel book; on a flag that isn't the HQ, the rotate key makes it the HQ.</summary>
     public static bool TryUse(Placed p, RaycastHit hit, out string hint)

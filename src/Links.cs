@@ -188,6 +188,8 @@ internal static class Links
         _syncedName = Cartel.S.Name;
         // Stored in Turf Wars terms so the check above matches on the next poll.
         _syncedColour = ToTurf(Cartel.S.Primary);
+        // Nothing taken (a blank name, an unreadable colour): the look is unchanged.
+        if (_syncedName == ourName && _syncedColour == ourColour) return;
         Cartel.LookVersion++;   // the look changed
         Cartel.Note($"Took the Turf Wars crew's look: {Cartel.S.Name}, {Cartel.Palette[Cartel.S.Primary].Item1}.");
     }

@@ -467,6 +467,9 @@ public class JobTests
         Fresh();
         Found("Los Lobos");
         Assert.Equal(("Los Lobos", 0), (FortifyTurfWars.Turf.State.CrewName, FortifyTurfWars.Turf.State.CrewColour));
+        G.Turf("name", null, null);   // a blank crew name is not taken, so nothing is said to be
+        G.Wait(3.5f);
+        Assert.DoesNotContain(Log, l => l.Contains("Took the Turf Wars crew's look"));
         G.Turf("name", "Night Owls", null);
         G.Turf("colour", "3", null);
         G.Wait(3.5f);
