@@ -213,7 +213,7 @@ namespace CartelRising
                 // Backspace is handled before the length cap, so it still works at 22 characters.
                 if (c == '\b') { if (Buf.Length > 0) Buf.Length--; continue; }
                 if (c == '\r' || c == '\n') continue;
-                if (Buf.Length >= 22) continue;
+                if (Buf.Length >= Cartel.MaxName) continue;
                 // Only letters, digits and ' - . & ! get through, and only characters
                 // Glyphs.CanShow accepts.
                 if (!(char.IsLetterOrDigit(c) || " '-.&!".IndexOf(c) >= 0)) continue;
@@ -324,7 +324,7 @@ namespace CartelRising
             // A primary matching palette entry 7 draws white. Any other is the primary lightened
             // 15%.
             FortifyApi.UiText(box, shown, 22, Buf.Length == 0 ? new Color(1f, 1f, 1f, 0.4f) : (Cartel.Palette[_p].Item2 == Cartel.Palette[7].Item2 ? Color.white : Color.Lerp(Cartel.Palette[_p].Item2, Color.white, 0.15f)), TextAnchor.MiddleCenter, true);
-            FortifyApi.UiText(new Rect(box.x, box.yMax + 2f, box.width, 20f), $"{Buf.Length}/22   Letters, numbers and ' - . & !", 13, Dim);
+            FortifyApi.UiText(new Rect(box.x, box.yMax + 2f, box.width, 20f), $"{Buf.Length}/{Cartel.MaxName}   Letters, numbers and ' - . & !", 13, Dim);
             if (Links.TurfWars) FortifyApi.UiText(new Rect(box.x, box.yMax + 22f, box.width, 20f), "Turf Wars is installed: your crew there takes this name and colour too.", 13, Dim);
 
             float y = b.y + 160f;
@@ -414,8 +414,8 @@ namespace CartelRising
             Line(px, ref y, pw, "HQ", hq != null ? $"{Flags.Where(hq)} ({Flags.All.Count} flag{(Flags.All.Count == 1 ? "" : "s")} planted)" : "None yet. Buy a Cartel Flag at Dan's Hardware or Handy Hank's and plant it.", hq != null ? Color.white : Bad);
             // Each hired slot's wage is scaled and rounded on its own, then summed over all 8
             // slots.
-            int payroll = 0; for (int i = 0; i < 8; i++) { GoonSave gs = Crew.Save(i); if (gs != null && gs.Hired) payroll += Mathf.RoundToInt(Roster.All[i].Wage * CartelCore.PriceScale); }
-            Line(px, ref y, pw, "Crew", $"{Cartel.HiredCount()} of 8 on the payroll, ${payroll:N0} a day in wages (paid at 7 AM)", Color.white);
+            int payroll = 0; for (int i = 0; i < Cartel.Slots; i++) { GoonSave gs = Crew.Save(i); if (gs != null && gs.Hired) payroll += Mathf.RoundToInt(Roster.All[i].Wage * CartelCore.PriceScale); }
+            Line(px, ref y, pw, "Crew", $"{Cartel.HiredCount()} of {Cartel.Slots} on the payroll, ${payroll:N0} a day in wages (paid at 7 AM)", Color.white);
             Line(px, ref y, pw, "Benzies", Streets.StatusLine(), Streets.Status == Streets.Benzies.Defeated ? Good : Color.white);
             Line(px, ref y, pw, "Their hold", $"{Mathf.RoundToInt(Streets.AverageInfluence() * 100f)}% of the town on average", Color.white);
             // Shows the planned hit if At is set. Otherwise the lying-low time left, or a prompt.
@@ -455,7 +455,7 @@ namespace CartelRising
         private static void DrawCrew(Rect b)
         {
             float list = 520f, row = 56f;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Cartel.Slots; i++)
             {
                 Recruit r = Roster.All[i];
                 GoonSave s = Crew.Save(i);
@@ -803,7 +803,7 @@ namespace CartelRising
             int hstep2 = Cycler(x, y, col, "Height", Mathf.RoundToInt(now.Height * 100f).ToString() + "%");
             // Steps of 0.02, rounded to fiftieths so steps don't drift, kept between 0.9 and 1.1.
             // 1.00 then ">" gives 102%.
-            if (hstep2 != 0) d.Height = Mathf.Clamp(Mathf.Round((now.Height + 0.02f * hstep2) * 50f) / 50f, 0.9f, 1.1f); y += m;
+            if (hstep2 != 0) d.Height = Mathf.Clamp(Mathf.Round((now.Height + 0.02f * hstep2) * 50f) / 50f, Looks.MinHeight, Looks.MaxHeight); y += m;
             // Below 0.3 Slim, below 0.6 Average, below 0.85 Stocky, else Heavy.
             string bt = now.Weight < 0.3f ? "Slim" : now.Weight < 0.6f ? "Average" : now.Weight < 0.85f ? "Stocky" : "Heavy";
             int wstep = Cycler(x, y, col, "Build", $"{bt} ({Mathf.RoundToInt(now.Weight * 100f)})");
@@ -995,7 +995,7 @@ namespace CartelRising
             y += 46f;
             // Free hires get a weapon cycling through Arms.All, skipping index 0. With 4 weapons,
             // slots get 1, 2, 3, 1, 2, ….
-            if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Hire everyone (free)", true)) { for (int i = 0; i < 8; i++) if (!Cartel.S.Goons[i].Hired) Cartel.S.Goons[i] = new GoonSave { Hired = true, HiredDay = Clock.Day, Loyalty = 80, Arm = Arms.All.Count > 1 ? Arms.All[1 + i % (Arms.All.Count - 1)].Name : "Fists" }; Flash("Everyone hired (dev)."); }
+            if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Hire everyone (free)", true)) { for (int i = 0; i < Cartel.Slots; i++) if (!Cartel.S.Goons[i].Hired) Cartel.S.Goons[i] = new GoonSave { Hired = true, HiredDay = Clock.Day, Loyalty = 80, Arm = Arms.All.Count > 1 ? Arms.All[1 + i % (Arms.All.Count - 1)].Name : "Fists" }; Flash("Everyone hired (dev)."); }
             if (FortifyApi.UiButton(new Rect(x + first + 10f, y, first, 38f), "Heal everyone, no cooldown", true)) { foreach (GoonSave gs in Cartel.S.Goons) gs.HurtUntil = -1; Cartel.S.NextHit = -1; Flash("Healed, cooldown cleared (dev)."); }
             y += 46f;
             if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Spray a tag here", true)) { var pl = Player.Local; if (pl != null) Tags.Spray(pl.transform.position, Streets.RegionOf(pl.transform.position)); Flash("Tag sprayed (if there's a wall close by)."); }
@@ -1005,11 +1005,11 @@ namespace CartelRising
             y += 46f;
             // Placed in the third column of the row above.
             if (FortifyApi.UiButton(new Rect(x + 2f * (first + 10f), y - 46f, first, 38f), "Give me Cartel Flags", true)) { WoodKit.Placement.DevGive(); Flash("Flags in your pockets (dev)."); }
-            if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Everyone: bodyguard", true)) { for (int i = 0; i < 8; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.Bodyguard; Crew.SendHome(i); } }
-            if (FortifyApi.UiButton(new Rect(x + first + 10f, y, first, 38f), "Everyone: hit squad", true)) { for (int i = 0; i < 8; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.HitSquad; Crew.SendHome(i); } }
+            if (FortifyApi.UiButton(new Rect(x, y, first, 38f), "Everyone: bodyguard", true)) { for (int i = 0; i < Cartel.Slots; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.Bodyguard; Crew.SendHome(i); } }
+            if (FortifyApi.UiButton(new Rect(x + first + 10f, y, first, 38f), "Everyone: hit squad", true)) { for (int i = 0; i < Cartel.Slots; i++) if (Cartel.S.Goons[i].Hired) { Cartel.S.Goons[i].Job = (int)Job.HitSquad; Crew.SendHome(i); } }
             y += 56f;
             var sb = new StringBuilder();
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Cartel.Slots; i++)
             {
                 GoonNpc g = Crew.Npcs[i];
                 string pos = "-";

@@ -40,27 +40,26 @@ namespace CartelRising
     internal static class Crew
     {
         /// <summary>
-        /// All per-slot arrays are indexed by slot and must stay length 8, since several loops use
-        /// 8 directly.
+        /// All per-slot arrays are indexed by slot and hold Cartel.Slots entries.
         /// </summary>
-        public static readonly GoonNpc[] Npcs = new GoonNpc[8];
+        public static readonly GoonNpc[] Npcs = new GoonNpc[Cartel.Slots];
         /// <summary>
         /// Register and Reset put -1 back so the next tick redresses.
         /// </summary>
         private static readonly int[] Dressed = { -1, -1, -1, -1, -1, -1, -1, -1 };
-        private static readonly bool[] Stage = new bool[8];
-        private static readonly float[] NextOrder = new float[8];
-        private static readonly GameObject[] Target = new GameObject[8];
-        private static readonly int[] PatrolLeg = new int[8];
-        private static readonly float[] DownSince = new float[8];
-        private static readonly bool[] Settled = new bool[8];
+        private static readonly bool[] Stage = new bool[Cartel.Slots];
+        private static readonly float[] NextOrder = new float[Cartel.Slots];
+        private static readonly GameObject[] Target = new GameObject[Cartel.Slots];
+        private static readonly int[] PatrolLeg = new int[Cartel.Slots];
+        private static readonly float[] DownSince = new float[Cartel.Slots];
+        private static readonly bool[] Settled = new bool[Cartel.Slots];
         private static float _next, _nextThreats;
         /// <summary>True while any goon has been fighting within the last few seconds.</summary>
         public static bool Busy => Time.unscaledTime - _lastFight < 4f;
         private static float _lastFight = -100f;
         private static readonly List<GameObject> Threats = new List<GameObject>();
         /// <summary>Slots currently lent out: not driven by us.</summary>
-        public static readonly bool[] Borrowed = new bool[8];
+        public static readonly bool[] Borrowed = new bool[Cartel.Slots];
         /// <summary>
         /// Keyed by the native weapon pointer so each weapon instance is tuned once. Without it,
         /// every Attack would stack the hit-chance bonus again. Entries are never removed.
@@ -74,7 +73,7 @@ namespace CartelRising
         }
         public static void Reset()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Cartel.Slots; i++)
             { Dressed[i] = -1; Stage[i] = false; Target[i] = null; Borrowed[i] = false; DownSince[i] = 0; Settled[i] = false; }
             Threats.Clear();
         }
@@ -136,7 +135,7 @@ namespace CartelRising
         /// <summary>Guests only dress the goons they render, once per look version.</summary>
         private static void GuestLook()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Cartel.Slots; i++)
             {
                 GoonNpc n = Npcs[i]; if (!Alive(n)) continue;
                 if (Dressed[i] != Cartel.LookVersion)
@@ -274,7 +273,7 @@ namespace CartelRising
                 if (d2 > 120f * 120f && !Seen(p, p0)) n.Movement.Warp(spot);
                 else n.Movement.SetDestination(spot);
             }
-            else if (!fighting && d2 <= 1.2f * 1.2f && Time.frameCount % 8 == i)
+            else if (!fighting && d2 <= 1.2f * 1.2f && Time.frameCount % Cartel.Slots == i)
             {
                 // Faces a point 6 m ahead of the HQ flag, or the player when there is no HQ.
                 Face(n, Flags.Hq != null ? Flags.Hq.Go.transform.position + Flags.Hq.Go.transform.forward * 6f : p0);
@@ -490,7 +489,7 @@ namespace CartelRising
         }
         private static bool NearAnyGoon(Vector3 p)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Cartel.Slots; i++)
             {
                 // Only men on the map, staged or lent out, extend the search area.
                 if (!Stage[i] && !Borrowed[i]) continue;

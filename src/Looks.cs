@@ -179,8 +179,8 @@ static class Looks
     /// Holds the last encoded look applied per slot. It starts null, so the first Sync resolves
     /// every slot. Both arrays allow 8 goon slots.
     /// </summary>
-    private static readonly string[] Applied = new string[8];
-    private static readonly GoonLook[] GuestLooks = new GoonLook[8];
+    private static readonly string[] Applied = new string[Cartel.Slots];
+    private static readonly GoonLook[] GuestLooks = new GoonLook[Cartel.Slots];
 
     /// <summary>
     /// Null and unknown keys both give null, the same as a "None" entry. Callers decide whether
@@ -330,7 +330,7 @@ static class Looks
     {
         bool any = false;
         // Also capped at 8 because Applied and GuestLooks hold 8 slots.
-        for (int i = 0; i < Roster.All.Length && i < 8; i++)
+        for (int i = 0; i < Roster.All.Length && i < Cartel.Slots; i++)
         {
             GoonLook l = LookOf(i);
             // An empty look encodes as "". Clearing a look therefore still differs from the last
@@ -494,7 +494,7 @@ static class Looks
         var sb = new StringBuilder();
         // Always writes 8 entries, and a slot with no look leaves an empty entry. For example,
         // only slot 2 set gives ";;<look>;;;;;".
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             if (i > 0)
             {
@@ -525,7 +525,7 @@ static class Looks
 
         _guestShare = s;
         string[] parts = s.Split(';');
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             // Missing trailing parts leave the slot with no look.
             GuestLooks[i] = i < parts.Length ? Decode(parts[i]) : null;

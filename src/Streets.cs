@@ -180,12 +180,11 @@ internal static partial class Streets
     /// </summary>
     public static bool Protected(int region)
     {
-        // Eight crew slots, 0 to 7. A goon counts only when ready, on job 3 and assigned to this
-        // region.
-        for (int i = 0; i < 8; i++)
+        // A goon counts only when ready, on patrol and assigned to this region.
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             var s = Crew.Save(i);
-            if (s != null && Crew.Ready(i) && s.Job == 3 && s.Region == region) return true;
+            if (s != null && Crew.Ready(i) && s.Job == (int)Job.Patrol && s.Region == region) return true;
         }
         // With no patrol, turf held through Links still protects the town.
         return Links.TurfHeld(region);
@@ -195,10 +194,10 @@ internal static partial class Streets
     public static int Patrols(int region)
     {
         int n = 0;
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             var s = Crew.Save(i);
-            if (s != null && Crew.Ready(i) && s.Job == 3 && s.Region == region) n++;
+            if (s != null && Crew.Ready(i) && s.Job == (int)Job.Patrol && s.Region == region) n++;
         }
         return n;
     }
@@ -290,7 +289,7 @@ internal static partial class Streets
         float paid = 0f;
         int outfits = 0;
         List<string> walked = new List<string>();
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             var s = Crew.Save(i);
             // A goon hired today skips his first wage.
@@ -400,10 +399,10 @@ internal static partial class Streets
     private static void Collect()
     {
         var riders = new List<int>();
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             var s = Crew.Save(i);
-            if (s != null && Crew.Ready(i) && s.Job == 4) riders.Add(i);
+            if (s != null && Crew.Ready(i) && s.Job == (int)Job.Collector) riders.Add(i);
         }
         // Without a collector, the dealers keep their cash.
         if (riders.Count == 0) return;
@@ -510,10 +509,10 @@ internal static partial class Streets
 
                 // The stronger the patrol, the better the odds it goes.
                 int power = 0;
-                for (int s = 0; s < 8; s++)
+                for (int s = 0; s < Cartel.Slots; s++)
                 {
                     var save = Crew.Save(s);
-                    if (save != null && Crew.Ready(s) && save.Job == 3 && save.Region == region)
+                    if (save != null && Crew.Ready(s) && save.Job == (int)Job.Patrol && save.Region == region)
                         power += Crew.Power(s);
                 }
                 // Power 30 gives 0.45 + 0.25 = 0.70. From power 60 up, the chance stays at 0.95.
@@ -526,10 +525,10 @@ internal static partial class Streets
                 else
                 {
                     // They got there first; the goon took the beating instead.
-                    for (int s = 0; s < 8; s++)
+                    for (int s = 0; s < Cartel.Slots; s++)
                     {
                         var save = Crew.Save(s);
-                        if (save != null && Crew.Ready(s) && save.Job == 3 && save.Region == region)
+                        if (save != null && Crew.Ready(s) && save.Job == (int)Job.Patrol && save.Region == region)
                         {
                             Crew.Injure(s, 8 * 60, "tried to run the Benzies' dealer out of " + RegionName(region) + " and took a beating");
                             break;

@@ -87,8 +87,8 @@ internal static class War
     public static List<int> Squad()
     {
         List<int> squad = [];
-        // Eight crew slots, the same range Defenders, Skirmish and Reset walk.
-        for (int i = 0; i < 8; i++)
+        // Every crew slot, the same range Defenders, Skirmish and Reset walk.
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             GoonSave save = Crew.Save(i);
             if (save != null && Crew.Ready(i) && save.Job == (int)Job.HitSquad) squad.Add(i);
@@ -457,7 +457,7 @@ internal static class War
     private static List<int> Defenders(Placed hq)
     {
         List<int> result = [];
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Cartel.Slots; i++)
         {
             GoonSave save = Crew.Save(i);
             if (save == null || !Crew.Ready(i)) continue;
@@ -567,7 +567,7 @@ internal static class War
         // despawn.
         Fight f = new() { Kind = FightKind.Dealer, Region = region, Site = target.transform.position, Where = what, Start = Time.unscaledTime };
         f.Enemies.Add(target);
-        for (int k = 0; k < 8; k++)
+        for (int k = 0; k < Cartel.Slots; k++)
         {
             GoonSave save = Crew.Save(k);
             if (save == null || !Crew.Ready(k) || save.Job != (int)Job.Patrol || save.Region != region) continue;
@@ -871,7 +871,7 @@ internal static class War
         _warned = false;
         Cleanup.Clear();
         Softened.Clear();
-        for (int k = 0; k < 8; k++) Crew.Borrowed[k] = false;
+        for (int k = 0; k < Cartel.Slots; k++) Crew.Borrowed[k] = false;
     }
 
     /// <summary>Dev tool: the planned hit goes now, near where you're standing.</summary>
