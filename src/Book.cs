@@ -459,18 +459,18 @@ namespace CartelRising
             {
                 Recruit r = Roster.All[i];
                 GoonSave s = Crew.Save(i);
-                Rect row0 = new Rect(b.x, b.y + i * (row + 4f), list, row);
+                Rect rowRect = new Rect(b.x, b.y + i * (row + 4f), list, row);
                 bool sel = (i == _sel);
                 // An empty button under the row fill makes the whole row clickable. Picking
                 // another goon drops the open editor's draft.
-                if (FortifyApi.UiButton(row0, "", true, false, 17)) { _sel = i; if (_edit >= 0 && _edit != i) EndEdit(); }
-                FortifyApi.UiFill(new Rect(row0.x + 2, row0.y + 2, row0.width - 4, row0.height - 4), sel ? new Color(0.24f, 0.20f, 0.12f, 0.98f) : Row);
-                if (sel) FortifyApi.UiFrame(row0, Cartel.Primary, 2f);
+                if (FortifyApi.UiButton(rowRect, "", true, false, 17)) { _sel = i; if (_edit >= 0 && _edit != i) EndEdit(); }
+                FortifyApi.UiFill(new Rect(rowRect.x + 2, rowRect.y + 2, rowRect.width - 4, rowRect.height - 4), sel ? new Color(0.24f, 0.20f, 0.12f, 0.98f) : Row);
+                if (sel) FortifyApi.UiFrame(rowRect, Cartel.Primary, 2f);
 
                 bool hired = s != null && s.Hired;
-                FortifyApi.UiText(new Rect(row0.x + 12f, row0.y + 4f, list - 24f, 24f), r.Display + "   Lv " + Crew.Level(i), 16, hired ? Color.white : Dim, TextAnchor.MiddleLeft, true);
+                FortifyApi.UiText(new Rect(rowRect.x + 12f, rowRect.y + 4f, list - 24f, 24f), r.Display + "   Lv " + Crew.Level(i), 16, hired ? Color.white : Dim, TextAnchor.MiddleLeft, true);
                 // The second line turns red while the goon is hurt.
-                FortifyApi.UiText(new Rect(row0.x + 12f, row0.y + 28f, list - 24f, 22f), hired ? $"{Crew.JobText(i)}   {Arms.Get(Arms.IndexOf(s.Arm)).Name}{(s.Vest ? " + vest" : "")}   Loyalty {s.Loyalty}" : $"For hire: ${Price(r.Price):N0}, then ${Price(r.Wage):N0} a day", 13, hired ? (Crew.Hurt(i) ? Bad : Cartel.TextColour) : Dim, TextAnchor.MiddleLeft);
+                FortifyApi.UiText(new Rect(rowRect.x + 12f, rowRect.y + 28f, list - 24f, 22f), hired ? $"{Crew.JobText(i)}   {Arms.Get(Arms.IndexOf(s.Arm)).Name}{(s.Vest ? " + vest" : "")}   Loyalty {s.Loyalty}" : $"For hire: ${Price(r.Price):N0}, then ${Price(r.Wage):N0} a day", 13, hired ? (Crew.Hurt(i) ? Bad : Cartel.TextColour) : Dim, TextAnchor.MiddleLeft);
             }
 
             float dx = b.x + list + 24f;
@@ -544,8 +544,8 @@ namespace CartelRising
                 float hw = (w - 10f) / 3f;
                 for (int k = 0; k < Streets.Hoods.Count; k++)
                 {
-                    Streets.Hood z = Streets.Hoods[k];
-                    if (FortifyApi.UiButton(new Rect(x + (k % 3) * (hw + 5f), y + (k / 3) * 34f, hw, 30f), z.Name + " " + Mathf.RoundToInt(Streets.Influence(z.Region) * 100) + "%", true, s.Region == z.Region, 13)) { s.Region = z.Region; Crew.SendHome(i); }
+                    Streets.Hood hood = Streets.Hoods[k];
+                    if (FortifyApi.UiButton(new Rect(x + (k % 3) * (hw + 5f), y + (k / 3) * 34f, hw, 30f), hood.Name + " " + Mathf.RoundToInt(Streets.Influence(hood.Region) * 100) + "%", true, s.Region == hood.Region, 13)) { s.Region = hood.Region; Crew.SendHome(i); }
                 }
                 // Room for two rows of three neighbourhoods.
                 y += 72f;
@@ -796,14 +796,14 @@ namespace CartelRising
             int hstep = Cycler(x, y, col, "Hair colour", hi >= 0 ? Looks.HairColours[hi].Item1 : "Original", now.HairColor);
             if (hstep != 0) d.HairColor = hi < 0 ? 0 : Wrap(hi + hstep, Looks.HairColours.Length); y += m;
             int si = d.Skin >= 0 ? d.Skin : SkinIndex(r.Skin);
-            int sstep = Cycler(x, y, col, "Skin tone", si >= 0 ? Looks.SkinTones[si].Item1 : "Original", (Color)now.Skin);
+            int sstep = Cycler(x, y, col, "Skin tone", si >= 0 ? Looks.SkinTones[si].Item1 : "Original", now.Skin);
             if (sstep != 0) d.Skin = si < 0 ? 0 : Wrap(si + sstep, Looks.SkinTones.Length); y += m;
             d.Face = OptCycle(x, y, col, "Face", Looks.Faces, d.Face, r.Face); y += m;
             d.Beard = OptCycle(x, y, col, "Facial hair", Looks.Beards, d.Beard, r.Beard); y += m;
-            int hstep2 = Cycler(x, y, col, "Height", Mathf.RoundToInt(now.Height * 100f).ToString() + "%");
+            int heightStep = Cycler(x, y, col, "Height", Mathf.RoundToInt(now.Height * 100f).ToString() + "%");
             // Steps of 0.02, rounded to fiftieths so steps don't drift, kept between 0.9 and 1.1.
             // 1.00 then ">" gives 102%.
-            if (hstep2 != 0) d.Height = Mathf.Clamp(Mathf.Round((now.Height + 0.02f * hstep2) * 50f) / 50f, Looks.MinHeight, Looks.MaxHeight); y += m;
+            if (heightStep != 0) d.Height = Mathf.Clamp(Mathf.Round((now.Height + 0.02f * heightStep) * 50f) / 50f, Looks.MinHeight, Looks.MaxHeight); y += m;
             // Below 0.3 Slim, below 0.6 Average, below 0.85 Stocky, else Heavy.
             string bt = now.Weight < 0.3f ? "Slim" : now.Weight < 0.6f ? "Average" : now.Weight < 0.85f ? "Stocky" : "Heavy";
             int wstep = Cycler(x, y, col, "Build", $"{bt} ({Mathf.RoundToInt(now.Weight * 100f)})");
@@ -843,9 +843,9 @@ namespace CartelRising
                     s.Look = (_draft == null || _draft.IsEmpty) ? null : _draft.Copy();
                     Looks.Sync(false);
                     Cartel.Share();
-                    Recruit rr = Roster.All[i];
-                    Cartel.Note("Gave " + rr.Short + " a new look.");
-                    Flash(rr.Short + " is ready.");
+                    Recruit goon = Roster.All[i];
+                    Cartel.Note("Gave " + goon.Short + " a new look.");
+                    Flash(goon.Short + " is ready.");
                 }
                 EndEdit(); return;
             }
@@ -856,11 +856,11 @@ namespace CartelRising
         {
             // Highest influence wins, and ties keep the first. With no neighbourhoods this returns
             // region 0.
-            int best = 0; float bad = -1f;
+            int best = 0; float highest = -1f;
             foreach (Streets.Hood h in Streets.Hoods)
             {
                 float v = Streets.Influence(h.Region);
-                if (v > bad) { bad = v; best = h.Region; }
+                if (v > highest) { highest = v; best = h.Region; }
             }
             return best;
         }
@@ -940,11 +940,11 @@ namespace CartelRising
             y += 42f;
 
             SquadList(px, ref y, pw);
-            float inf2 = Streets.Influence(_region);
+            float hitInf = Streets.Influence(_region);
             // 3 to 7 enemies: 3 + round(4 × influence). Hardness is enemies × (14 + 14 ×
             // influence). At 50% that is 5 and 105.
-            int expect = Mathf.Clamp(3 + Mathf.RoundToInt(inf2 * 4f), 3, 7);
-            int hardness = Mathf.RoundToInt(expect * (14f + inf2 * 14f));
+            int expect = Mathf.Clamp(3 + Mathf.RoundToInt(hitInf * 4f), 3, 7);
+            int hardness = Mathf.RoundToInt(expect * (14f + hitInf * 14f));
             int strength = 0;
             foreach (int who in War.Squad()) strength += Crew.Power(who);
             // Odds appear only when the squad has some power.

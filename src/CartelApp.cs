@@ -148,13 +148,13 @@ namespace CartelRising
 
             // A slot counts as ready if Crew says so. Otherwise it counts as recovering only if it
             // is hired; empty slots count as neither.
-            int ready = 0, out_ = 0;
+            int ready = 0, recovering = 0;
             for (int i = 0; i < Cartel.Slots; i++)
             {
                 if (Crew.Ready(i)) ready++;
-                else if (Crew.Save(i) is { Hired: true }) out_++;
+                else if (Crew.Save(i) is { Hired: true }) recovering++;
             }
-            lines.Add($"Goons: {ready} ready{(out_ > 0 ? $", {out_} recovering" : "")}");
+            lines.Add($"Goons: {ready} ready{(recovering > 0 ? $", {recovering} recovering" : "")}");
             lines.Add(Streets.StatusLine());
             lines.Add($"The Benzies hold {Mathf.RoundToInt(Streets.AverageInfluence() * 100f)}% of town");
 

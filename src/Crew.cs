@@ -157,18 +157,18 @@ namespace CartelRising
             if (!Settled[i]) { Settled[i] = true; Park(i, n, nat); return; }
             // On duty needs hired, not hurt, and a founded cartel.
             bool on = g.Hired && !Hurt(i) && Cartel.S.Founded;
-            Vector3 spot = default; bool walking = false; bool fighting = false;
+            Vector3 spot = default; bool escort = false; bool patrol = false;
             if (on)
             {
                 switch ((Job)g.Job)
                 {
                     // An escort is off while the player is in a vehicle or down, so he walks off
                     // and parks.
-                    case Job.Bodyguard: walking = true; on = !InVehicle(me) && !World.PlayerDown(); break;
+                    case Job.Bodyguard: escort = true; on = !InVehicle(me) && !World.PlayerDown(); break;
                     // A guard uses a flag within 4 m of his saved post, else the HQ. With neither
                     // he is off.
                     case Job.Guard: Placement.Placed f = Flags.Near(g.Post, 4f) ?? Flags.Hq; on = f != null; if (on) spot = Flags.StandSpot(f, i); break;
-                    case Job.Patrol: fighting = true; on = Streets.PatrolSpot(g.Region, me.transform.position, i, PatrolLeg[i], Stage[i], n.Transform.position, out spot); break;
+                    case Job.Patrol: patrol = true; on = Streets.PatrolSpot(g.Region, me.transform.position, i, PatrolLeg[i], Stage[i], n.Transform.position, out spot); break;
                     default: Placement.Placed hq = Flags.Hq; on = hq != null; if (on) spot = Flags.StandSpot(hq, i); break;
                 }
             }
@@ -179,10 +179,10 @@ namespace CartelRising
                 // Zero means not counting. The first down tick starts the clock, and a conscious
                 // tick puts it back to zero.
                 if (DownSince[i] <= 0) DownSince[i] = Time.unscaledTime;
-                float out_ = Time.unscaledTime - DownSince[i];
+                float downFor = Time.unscaledTime - DownSince[i];
                 // Compared squared: down over 25 s while more than 30 m from the player, or down
                 // over 90 s anywhere.
-                if ((out_ > 25f && (me.transform.position - n.Transform.position).sqrMagnitude > 30f * 30f) || out_ > 90f)
+                if ((downFor > 25f && (me.transform.position - n.Transform.position).sqrMagnitude > 30f * 30f) || downFor > 90f)
                 {
                     // Skipped when already hurt, so a man parked while recovering loses no more
                     // loyalty and makes no second note.
@@ -202,14 +202,14 @@ namespace CartelRising
             Vector3 p0 = me.transform.position;
             if (!Stage[i])
             {
-                Vector3 spawn = walking ? Behind(me, 9f) : spot;
-                if (!walking)
+                Vector3 spawn = escort ? Behind(me, 9f) : spot;
+                if (!escort)
                 {   // A post close to the player is swapped for a point further out, so he walks in.
-                    Vector3 out_;
+                    Vector3 further;
                     // Within 25 m a guard or HQ man starts 18 to 26 m out and walks in. Patrols
                     // are left at their spot.
-                    if ((spawn - p0).sqrMagnitude < 25f * 25f && !fighting && World.RingPoint(spawn, 18f, 26f, p0, out out_))
-                        spawn = out_;
+                    if ((spawn - p0).sqrMagnitude < 25f * 25f && !patrol && World.RingPoint(spawn, 18f, 26f, p0, out further))
+                        spawn = further;
                 }
                 World.NavPoint(spawn, 6f, out spawn); n.Movement.Warp(spawn);
                 Show(n, nat, true); Stage[i] = true; Arm(i, nat, g);
@@ -218,15 +218,15 @@ namespace CartelRising
             Vector3 p = n.Transform.position;
             // An escort watches 28 m around the player; a patrol watches 20 m around himself;
             // anyone else watches 20 m around his post.
-            float watch = walking ? 28f : 20f;
-            Vector3 them = walking ? p0 : fighting ? p : spot;
+            float watch = escort ? 28f : 20f;
+            Vector3 centre = escort ? p0 : patrol ? p : spot;
             GameObject pick = null; float pickD = float.MaxValue;
             foreach (GameObject t in Threats)
             {
                 if (t == null) continue;
                 // The watch area is centred on what he minds, but the pick is the threat nearest
                 // to himself.
-                if ((t.transform.position - them).sqrMagnitude > watch * watch) continue;
+                if ((t.transform.position - centre).sqrMagnitude > watch * watch) continue;
                 float d = (t.transform.position - p).sqrMagnitude;
                 if (d < pickD) { pickD = d; pick = t; }
             }
@@ -248,7 +248,7 @@ namespace CartelRising
             // StandDown runs only when a target is dropped, not on every idle tick.
             if (Target[i] != null) { Target[i] = null; StandDown(nat); }
             // Escort: a man far behind and out of view is warped close; otherwise he walks to his slot.
-            if (walking)
+            if (escort)
             {
                 float gap = (p - p0).magnitude;
                 // Warped only when unseen, so the player never watches the jump. Under 4.5 m he is
@@ -264,7 +264,7 @@ namespace CartelRising
             float d2 = (p - spot).sqrMagnitude;
             // 6.25 is 2.5 m squared. The leg number is passed to PatrolSpot on the next tick to
             // pick the next point.
-            if (fighting && d2 < 6.25f) PatrolLeg[i]++;
+            if (patrol && d2 < 6.25f) PatrolLeg[i]++;
             // Arrival tolerance is 1.2 m; orders repeat at most every 2 s.
             if (d2 > 1.2f * 1.2f && Time.unscaledTime >= NextOrder[i])
             {
@@ -273,7 +273,7 @@ namespace CartelRising
                 if (d2 > 120f * 120f && !Seen(p, p0)) n.Movement.Warp(spot);
                 else n.Movement.SetDestination(spot);
             }
-            else if (!fighting && d2 <= 1.2f * 1.2f && Time.frameCount % Cartel.Slots == i)
+            else if (!patrol && d2 <= 1.2f * 1.2f && Time.frameCount % Cartel.Slots == i)
             {
                 // Faces a point 6 m ahead of the HQ flag, or the player when there is no HQ.
                 Face(n, Flags.Hq != null ? Flags.Hq.Go.transform.position + Flags.Hq.Go.transform.forward * 6f : p0);
@@ -439,16 +439,16 @@ namespace CartelRising
             // Rival cartel goons: those fighting or at war with us.
             try
             {
-                var host = NetworkSingletonCartel()?.GoonPool;
-                var spawned2 = host?.spawnedGoons;
-                for (int ri = 0; spawned2 != null && ri < spawned2.Count; ri++)
+                var pool = NetworkSingletonCartel()?.GoonPool;
+                var spawned = pool?.spawnedGoons;
+                for (int ri = 0; spawned != null && ri < spawned.Count; ri++)
                 {
-                    var rG = spawned2[ri];
-                    if (rG == null || !rG.IsConscious || !rG.isVisible) continue;
+                    var rival = spawned[ri];
+                    if (rival == null || !rival.IsConscious || !rival.isVisible) continue;
                     // Rival goons count within 160 m of the player, or within 40 m of a goon that
                     // is out.
-                    if ((rG.transform.position - p).sqrMagnitude > 160f * 160f && !NearAnyGoon(rG.transform.position)) continue;
-                    var rc = Combat(rG); if ((rc != null && rc.Active) || CartelRising.War.IsEnemy(rG.gameObject)) Threats.Add(rG.gameObject);
+                    if ((rival.transform.position - p).sqrMagnitude > 160f * 160f && !NearAnyGoon(rival.transform.position)) continue;
+                    var rc = Combat(rival); if ((rc != null && rc.Active) || CartelRising.War.IsEnemy(rival.gameObject)) Threats.Add(rival.gameObject);
                 }
             }
             catch { }

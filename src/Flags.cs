@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FybCommon;
-using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
 using WoodKit;
@@ -294,7 +293,7 @@ internal static class Flags
     /// </summary>
     private static Live Wire(Placed p)
     {
-        var ptr = (p.Go as Il2CppObjectBase).Pointer;
+        var ptr = p.Go.Pointer;
         // A cached entry is reused unless its mesh has been destroyed.
         if (Lives.TryGetValue(ptr, out var live) && live.Mesh != null) return live;
         var c = p.Go.transform.Find("Cloth");
@@ -327,7 +326,7 @@ internal static class Flags
         if (_wiredVersion != Placement.Version)
         {
             _wiredVersion = Placement.Version;
-            foreach (var ptr in Lives.Keys.Where(k => !All.Exists(p => (p.Go as Il2CppObjectBase).Pointer == k)).ToList())
+            foreach (var ptr in Lives.Keys.Where(k => !All.Exists(p => p.Go.Pointer == k)).ToList())
             { UnityEngine.Object.Destroy(Lives[ptr].Mesh); Lives.Remove(ptr); }
         }
         // Repaint every flag when the colours or the insignia change: they all hang on one material.
@@ -385,18 +384,18 @@ internal static class Flags
     {
         // Reading Hq can also write the saved HQ on the host.
         bool hq = Hq == p;
-        const string turn = "    [Hold Right Click] Pick up";
+        const string pickUp = "    [Hold Right Click] Pick up";
         if (!Cartel.Founded)
         {
             // Before there is a cartel to run, the flag can only found one.
-            hint = $"Cartel flag    [{Core.ViewKey}] Found your cartel{turn}";
+            hint = $"Cartel flag    [{Core.ViewKey}] Found your cartel{pickUp}";
             if (InputUtil.Down(Core.ViewKey)) Book.Open();
             // The flag always takes the use action, so nothing else behind it fires.
             return true;
         }
         hint = hq
-            ? $"{Cartel.Name} HQ    [{Core.ViewKey}] Cartel book{turn}"
-            : $"{Cartel.Name} flag    [{Core.ViewKey}] Cartel book    [{Kit.RotateKey}] Make this the HQ{turn}";
+            ? $"{Cartel.Name} HQ    [{Core.ViewKey}] Cartel book{pickUp}"
+            : $"{Cartel.Name} flag    [{Core.ViewKey}] Cartel book    [{Kit.RotateKey}] Make this the HQ{pickUp}";
         if (InputUtil.Down(Core.ViewKey)) Book.Open();
         else if (!hq && !FortifyApi.IsGuest && InputUtil.Down(Kit.RotateKey))
         {

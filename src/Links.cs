@@ -117,14 +117,14 @@ internal static class Links
     {
         // Squared RGB distance, with ties going to the lower index. Comparing (0.9,0.1,0.1) with
         // (1,0,0) gives 0.03.
-        var colours = Cartel.Palette[ours].Item2;
+        var colour = Cartel.Palette[ours].Item2;
         int best = 0;
         float d = float.MaxValue;
         for (int i = 0; i < 8; i++)
         {
             var p = Cartel.Palette[i].Item2;
-            var dd = (p.r - colours.r) * (p.r - colours.r) + (p.g - colours.g) * (p.g - colours.g)
-                   + (p.b - colours.b) * (p.b - colours.b);
+            var dd = (p.r - colour.r) * (p.r - colour.r) + (p.g - colour.g) * (p.g - colour.g)
+                   + (p.b - colour.b) * (p.b - colour.b);
             if (dd < d) { d = dd; best = i; }
         }
         return best;

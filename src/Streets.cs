@@ -222,7 +222,7 @@ internal static partial class Streets
         var order = new List<Vector3>(hood.Spots);
         order.Sort((a, b) => (a - me).sqrMagnitude.CompareTo((b - me).sqrMagnitude));
         // At least 1, because Build drops towns without spots.
-        int pair = Mathf.Min(4, order.Count);
+        int choices = Mathf.Min(4, order.Count);
 
         if (!onStage)
         {
@@ -235,7 +235,7 @@ internal static partial class Streets
         }
 
         // On stage: the goons rotate through the (up to four) nearest spots, moving on each leg.
-        spot = order[(leg + slot) % pair] + Offset(slot);
+        spot = order[(leg + slot) % choices] + Offset(slot);
         return true;
     }
 
@@ -345,18 +345,18 @@ internal static partial class Streets
     /// </summary>
     private static void Poach()
     {
-        var now = Status;
+        var status = Status;
         // Poaching needs a known truce or war.
-        if (now == Benzies.Defeated || now == Benzies.Unknown) return;
+        if (status == Benzies.Defeated || status == Benzies.Unknown) return;
         var all = Il2CppScheduleOne.Economy.Customer.UnlockedCustomers;
         if (all == null || all.Count == 0) return;
 
         foreach (var hood in Hoods)
         {
-            float working = Influence(hood.Region);
-            if (working < 0.25f || Protected(hood.Region)) continue;
+            float influence = Influence(hood.Region);
+            if (influence < 0.25f || Protected(hood.Region)) continue;
             // At influence 0.5 the daily chance is 0.225 while hostile and 0.1 under truce.
-            float rate = working * (now == Benzies.Truced ? 0.2f : 0.45f);
+            float rate = influence * (status == Benzies.Truced ? 0.2f : 0.45f);
             // At most one customer per town per day.
             if (UnityEngine.Random.value > rate) continue;
 
@@ -443,9 +443,7 @@ internal static partial class Streets
             // An ambush: they take a cut of the money and the goon is laid up for a while.
             float took = Mathf.Round(total * 0.35f);
             total -= took;
-            int victim = riders[0];
-            int down = 10 * 60;
-            Crew.Injure(victim, down, $"got jumped by the Benzies on the rounds and lost ${took:N0}");
+            Crew.Injure(riders[0], 10 * 60, $"got jumped by the Benzies on the rounds and lost ${took:N0}");
             FortifyApi.Notify(Cartel.Name, $"The Benzies jumped {Roster.All[riders[0]].Short} on the rounds: ${took:N0} gone. Send two next time.");
         }
 
@@ -468,8 +466,8 @@ internal static partial class Streets
         var status = Status;
         // Under truce, deals are still tracked and cleared, but a fight is never started.
         if (status != Benzies.Hostile && status != Benzies.Truced) return;
-        var a = Crew.NetworkSingletonCartel();
-        var regions = a?.Activities?.RegionalActivities;
+        var cartel = Crew.NetworkSingletonCartel();
+        var regions = cartel?.Activities?.RegionalActivities;
         if (regions == null) return;
         int now = Clock.Now;
 

@@ -279,7 +279,7 @@ internal static class War
         // clamp keeps an upset possible either way.
         float win = Mathf.Clamp(0.5f + (power - theirs) / (2f * Math.Max(Math.Max(power, theirs), 1)), 0.1f, 0.92f);
         bool won = Random.value < win;
-        string region_ = Streets.RegionName(region);
+        string regionName = Streets.RegionName(region);
         string boss = Roster.All[squad[0]].Short;          // whoever's first on the squad
 
         if (won)
@@ -310,14 +310,14 @@ internal static class War
             // A lost hit gives the Benzies 2 points in the region.
             Streets.ChangeInfluence(region, 0.02f);
             string hurtLine = hurt.Count > 0 ? " " + string.Join(", ", hurt) + " got hurt." : "";
-            FybCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {region_} went bad. The Benzies were ready for {boss}'s crew.{hurtLine}");
-            Cartel.Note($"Lost a hit in {region_} ({power} vs {theirs}).{hurtLine}");
+            FybCommon.FortifyApi.Notify(Cartel.Name, $"The hit in {regionName} went bad. The Benzies were ready for {boss}'s crew.{hurtLine}");
+            Cartel.Note($"Lost a hit in {regionName} ({power} vs {theirs}).{hurtLine}");
         }
     }
 
     private static void Won(int region, List<int> squad, float inf, string siteName, Vector3 site, string how, bool live)
     {
-        string region_ = Streets.RegionName(region);
+        string regionName = Streets.RegionName(region);
 
         // Being there for it is a fixed chunk; otherwise it scales with the squad, up to a cap.
         float drop = live
@@ -349,8 +349,8 @@ internal static class War
         }
         string hurtLine = hurt.Count > 0 ? " " + string.Join(", ", hurt) + " took a hit." : "";
         string takeLine = take > 0 ? $" ${take:N0} taken off them (in the bank)." : "";
-        FybCommon.FortifyApi.Notify(Cartel.Name, $"{how}. The Benzies lose ground in {region_}.{takeLine}{hurtLine}");
-        Cartel.Note($"Won a hit in {region_}: Benzies influence down {Mathf.RoundToInt(drop * 100f)} points.{takeLine}{hurtLine}");
+        FybCommon.FortifyApi.Notify(Cartel.Name, $"{how}. The Benzies lose ground in {regionName}.{takeLine}{hurtLine}");
+        Cartel.Note($"Won a hit in {regionName}: Benzies influence down {Mathf.RoundToInt(drop * 100f)} points.{takeLine}{hurtLine}");
 
         // Your colours go up where it happened.
         try { Tags.Spray(site, region); }
@@ -525,10 +525,10 @@ internal static class War
         // Your squad: borrowed, moved in and armed.
         foreach (int k in squad)
         {
-            GoonNpc e = Crew.Npcs[k];
-            if (!Crew.Alive(e)) continue;
-            NPC p = e.Native;
-            if (p == null) continue;
+            GoonNpc goon = Crew.Npcs[k];
+            if (!Crew.Alive(goon)) continue;
+            NPC nat = goon.Native;
+            if (nat == null) continue;
 
             f.Squad.Add(k);
             // The goon stays borrowed until EndFight or Reset clears it.
@@ -539,12 +539,12 @@ internal static class War
             {
                 // bring them in a little off the site
                 if (!World.RingPoint(site, kind == FightKind.Hit ? 28f : 6f, kind == FightKind.Hit ? 38f : 12f, anchor, out Vector3 there)) there = site + Vector3.back * 30f;
-                e.Movement.Warp(there);
+                goon.Movement.Warp(there);
             }
-            Crew.Show(e, p, true);
+            Crew.Show(goon, nat, true);
             Crew.MarkStage(k, true);
-            try { p.Health?.RestoreHealth(); } catch { }
-            Crew.Arm(k, p, Crew.Save(k));
+            try { nat.Health?.RestoreHealth(); } catch { }
+            Crew.Arm(k, nat, Crew.Save(k));
         }
 
         // _fight is set only once both sides are in place, so Fighting and IsEnemy stay false
@@ -571,20 +571,20 @@ internal static class War
         {
             GoonSave save = Crew.Save(k);
             if (save == null || !Crew.Ready(k) || save.Job != (int)Job.Patrol || save.Region != region) continue;
-            GoonNpc e = Crew.Npcs[k];
-            if (!Crew.Alive(e) || e.Native == null) continue;
+            GoonNpc goon = Crew.Npcs[k];
+            if (!Crew.Alive(goon) || goon.Native == null) continue;
             f.Squad.Add(k);
             Crew.Borrowed[k] = true;
             // 2500 is 50 squared. Patrol goons more than 50 out, or off stage, are warped to 18 to
             // 26 from the dealer.
-            if (!Crew.OnStage(k) || (e.Transform.position - f.Site).sqrMagnitude > 2500f)
+            if (!Crew.OnStage(k) || (goon.Transform.position - f.Site).sqrMagnitude > 2500f)
             {
                 if (!World.RingPoint(f.Site, 18f, 26f, me != null ? me.transform.position : f.Site, out Vector3 there)) there = f.Site + Vector3.forward * 20f;
-                e.Movement.Warp(there);
+                goon.Movement.Warp(there);
             }
-            Crew.Show(e, e.Native, true);
+            Crew.Show(goon, goon.Native, true);
             Crew.MarkStage(k, true);
-            Crew.Arm(k, e.Native, save);
+            Crew.Arm(k, goon.Native, save);
         }
         if (f.Squad.Count == 0) return false;
         _fight = f;
@@ -672,7 +672,7 @@ internal static class War
         int enemiesUp = 0;
         foreach (GameObject e in f.Enemies) if (Up(e)) enemiesUp++;
         int squadUp = 0;
-        foreach (int k in f.Squad) { GoonNpc p = Crew.Npcs[k]; if (Crew.Alive(p) && p.IsConscious) squadUp++; }
+        foreach (int k in f.Squad) { GoonNpc goon = Crew.Npcs[k]; if (Crew.Alive(goon) && goon.IsConscious) squadUp++; }
 
         float dist = Vector3.Distance(me.transform.position, f.Site);
         string tag = Cartel.Name.ToUpperInvariant();
@@ -692,16 +692,16 @@ internal static class War
             f.NextOrders = now + 1f;
             foreach (int k in f.Squad)
             {
-                GoonNpc e = Crew.Npcs[k];
-                if (!Crew.Alive(e) || !e.IsConscious) continue;
-                NPC p = e.Native;
-                if (p == null) continue;
+                GoonNpc goon = Crew.Npcs[k];
+                if (!Crew.Alive(goon) || !goon.IsConscious) continue;
+                NPC nat = goon.Native;
+                if (nat == null) continue;
                 GameObject target = null;
                 float best = float.MaxValue;
                 foreach (GameObject en in f.Enemies)
                 {
                     if (!Up(en)) continue;
-                    float d = (en.transform.position - e.Transform.position).sqrMagnitude;
+                    float d = (en.transform.position - goon.Transform.position).sqrMagnitude;
                     if (d >= best) continue;
                     best = d;
                     target = en;
@@ -709,8 +709,8 @@ internal static class War
                 if (target == null) continue;
                 // After the first two seconds, a goon already in combat keeps its own target.
                 // Before that, orders are reissued every second even mid-fight.
-                if (Crew.Fighting(p) && now - f.Start >= 2f) continue;     // leave them to it
-                Crew.Attack(k, e, p, Crew.Save(k), target);
+                if (Crew.Fighting(nat) && now - f.Start >= 2f) continue;     // leave them to it
+                Crew.Attack(k, goon, nat, Crew.Save(k), target);
             }
 
             // Their side comes for yours: the nearest of your squad, or you if you're closer.
@@ -736,12 +736,12 @@ internal static class War
                         float best = float.MaxValue;
                         foreach (int k in f.Squad)
                         {
-                            GoonNpc e = Crew.Npcs[k];
-                            if (!Crew.Alive(e) || !e.IsConscious) continue;
-                            float d = (e.Transform.position - g.transform.position).sqrMagnitude;
+                            GoonNpc goon = Crew.Npcs[k];
+                            if (!Crew.Alive(goon) || !goon.IsConscious) continue;
+                            float d = (goon.Transform.position - g.transform.position).sqrMagnitude;
                             if (d >= best) continue;
                             best = d;
-                            target = e.gameObject;
+                            target = goon.gameObject;
                         }
                         float toMe = (me.transform.position - g.transform.position).sqrMagnitude;
                         // You become the target when you're up and closer than any squad goon.
@@ -781,13 +781,13 @@ internal static class War
 
         foreach (int k in f.Squad)
         {
-            GoonNpc e = Crew.Npcs[k];
+            GoonNpc goon = Crew.Npcs[k];
             // Released even for dead goons, so none stays borrowed.
             Crew.Borrowed[k] = false;
-            if (!Crew.Alive(e)) continue;
-            Crew.StandDown(e.Native);
+            if (!Crew.Alive(goon)) continue;
+            Crew.StandDown(goon.Native);
             // Goons still down at the end are laid up 6 hours after a win, 14 after a loss.
-            if (!e.IsConscious) Crew.Injure(k, (won ? 6 : 14) * 60);
+            if (!goon.IsConscious) Crew.Injure(k, (won ? 6 : 14) * 60);
         }
 
         foreach (CartelGoon g in f.Spawned)
@@ -797,7 +797,7 @@ internal static class War
             Cleanup.Add((g, Time.unscaledTime));        // despawned when you walk off, or on a timer
         }
 
-        string region_ = Streets.RegionName(f.Region);
+        string regionName = Streets.RegionName(f.Region);
 
         switch (f.Kind)
         {
@@ -807,8 +807,8 @@ internal static class War
                 {
                     Streets.ChangeInfluence(f.Region, 0.02f);
                     foreach (int k in f.Squad) { GoonSave save = Crew.Save(k); if (save != null) save.Loyalty = Mathf.Max(0, save.Loyalty - 5); }
-                    FybCommon.FortifyApi.Notify(Cartel.Name, timedOut ? "The Benzies held " + f.Where + ". Regroup and try again." : $"The hit in {region_} failed. Your squad is down.");
-                    Cartel.Note($"Lost a hit in {region_} (live).");
+                    FybCommon.FortifyApi.Notify(Cartel.Name, timedOut ? "The Benzies held " + f.Where + ". Regroup and try again." : $"The hit in {regionName} failed. Your squad is down.");
+                    Cartel.Note($"Lost a hit in {regionName} (live).");
                 }
                 break;
 
@@ -838,7 +838,7 @@ internal static class War
                     Streets.DealBroken(f.Region, dealer);
                     foreach (int k in f.Squad) { GoonSave save = Crew.Save(k); if (save != null) save.Xp++; }
                 }
-                else FybCommon.FortifyApi.Notify(Cartel.Name, $"The Benzies' dealer in {region_} got away from your patrol.");
+                else FybCommon.FortifyApi.Notify(Cartel.Name, $"The Benzies' dealer in {regionName} got away from your patrol.");
                 break;
         }
 
